@@ -1,0 +1,357 @@
+using VisionInventory.Helpers;
+using VisionInventory.Resx;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace VisionInventory.Models
+{
+    public class BarcodeTypesModel
+    {
+        public BarcodeFormat BarcodeType { get; set; }
+        public bool IsSupport { get; set; }
+    }
+    /// <summary>
+    /// SQLite-net assigns ID on insert. Before that it is 0.
+    /// </summary>
+    public class BaseModel
+    {
+        [SQLite.PrimaryKey, SQLite.AutoIncrement]
+        public int ID { get; set; }
+    }
+    public class CodeModel
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+    }
+    /// <summary>
+    /// No unique index, so the schema accepts several rows for the same date, product and type.
+    /// </summary>
+    [SQLite.Table("InventoryDaily")]
+    public class InventoryDailyModel : BaseModel
+    {
+        [SQLite.NotNull]
+        public string InventoryDate { get; set; }
+        [SQLite.NotNull]
+        public int ProductID { get; set; }
+        [SQLite.NotNull]
+        public string InventoryType { get; set; }
+        public double InventoryQty { get; set; } = 0;
+
+    }
+    [SQLite.Table("Inventory")]
+    public class InventoryModel : BaseModel
+    {
+        /// <summary>
+        /// The unique index allows one current-stock row per product. Inserting a second row for
+        /// the same ProductID fails the constraint.
+        /// </summary>
+        [SQLite.Indexed("uidx_inventory_productid", 1, Unique = true)]
+        [SQLite.NotNull]
+        public int ProductID { get; set; }
+        [SQLite.NotNull]
+        public double InventoryQty { get; set; } = 0;
+    }
+    public class LanguageModel
+    {
+        public string DisplayName { get; set; }
+
+        public string ShortName { get; set; }
+    }
+    /// <summary>
+    /// Carries the Order table columns plus display-only fields. Only Comment and ItemCount raise
+    /// PropertyChanged.
+    /// </summary>
+    public class OrderDto : BindableObject
+    {
+        public int ID { get; set; }
+        public string OrderDate { get; set; }
+        public string ConfirmDate { get; set; }
+        public string OrderType { get; set; }
+
+        public int PartnerID { get; set; }
+        private string _comment { get; set; }
+
+        public string Comment
+        {
+            get
+            {
+                return _comment;
+            }
+            set
+            {
+                if (_comment == value)
+                {
+                    return;
+                }
+                _comment = value;
+                OnPropertyChanged();
+            }
+        }
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+        public string OrderDateDisplay { get; set; }
+        public string PartnerName { get; set; }
+        public string OrderTypeName { get; set; }
+        private int _itemCount { get; set; }
+        public int ItemCount
+        {
+            get
+            {
+                return _itemCount;
+            }
+            set
+            {
+                if (_itemCount == value)
+                {
+                    return;
+                }
+                _itemCount = value;
+                OnPropertyChanged();
+            }
+        }
+        /// <summary>
+        /// Computed on each read, for example ItemCount 3 and PartnerName "A" give "(3)A". A null
+        /// PartnerName gives "(3)".
+        /// </summary>
+        public string DisplayName
+        {
+            get
+            {
+                return $"({ItemCount.ToString()}){PartnerName}";
+            }
+        }
+        /// <summary>
+        /// Flags are stored as "Y"/"N" strings, not booleans, matching OrderModel.
+        /// </summary>
+        public string IsUsed { get; set; } = "Y";
+
+        public string IsInspection { get; set; } = "N";
+
+        public bool IsChecked { get; set; }
+
+    }
+    /// <summary>
+    /// One order row shown in a list. Its quantities drive the plus and minus buttons and the
+    /// status strings.
+    /// </summary>
+    public class OrderLineDto : BindableObject
+    {
+
+        #region Commands
+        public System.Windows.Input.ICommand PlusButtonCommand { get; private set; }
+        public System.Windows.Input.ICommand MinusButtonCommand { get; private set; }
+        #endregion Commands
+        public OrderLineDto()
+        {
+            PlusButtonCommand = new Command(PlusButton);
+            MinusButtonCommand = new Command(MinusButton);
+        }
+        /// <summary>
+        /// ButtonStatus is "UPDATE" only while ConfirmQty changes, so ConfirmQty change handlers
+        /// can tell a button press from a scan or typed entry. There is no lower bound, so pressing
+        /// minus at 0 gives -1.
+        /// </summary>
+        private void MinusButton()
+        {
+            ButtonStatus = "UPDATE";
+            ConfirmQty = ConfirmQty - 1;
+            ButtonStatus = string.Empty;
+        }
+        /// <summary>
+        /// Same ButtonStatus bracketing as MinusButton, with no upper bound.
+        /// </summary>
+        private void PlusButton()
+        {
+            ButtonStatus = "UPDATE";
+            ConfirmQty = ConfirmQty + 1;
+            ButtonStatus = string.Empty;
+        }
+        public string QtyStatus { get; set; } = string.Empty;
+        public string ButtonStatus { get; set; } = string.Empty;
+        public string ScanStatus { get; set; } = string.Empty;
+        public bool IsEnabled { get; set; } = true;
+
+        public int OrderLineID { get; set; }
+
+        public int OrderID { get; set; }
+
+        public int ProductID { get; set; }
+
+        public string ProductName { get; set; }
+        public string Barcode { get; set; }
+        public string Location { get; set; }
+        public double Cost { get; set; }
+
+        public double Price { get; set; }
+
+        public string CreateDate { get; set; }
+
+        public string ModifiedDate { get; set; }
+
+        private int orderQty;
+
+        /// <summary>
+        /// Assigning the current value raises no PropertyChanged. It clears QtyStatus, except at
+        /// zero, where QtyStatus stays "UPDATE".
+        /// </summary>
+        public int OrderQty
+        {
+            get
+            {
+                return orderQty;
+            }
+            set
+            {
+                if (orderQty == value)
+                {
+                    QtyStatus = string.Empty;
+                    if (orderQty == 0)
+                        QtyStatus = "UPDATE";
+                    return;
+                }
+                orderQty = value;
+                QtyStatus = "UPDATE";
+
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// Same-value rule as OrderQty. Example: 0 set to 0 gives "UPDATE", 3 set to 3 gives an
+        /// empty QtyStatus. A changed value sets "UPDATE" and raises PropertyChanged; QtyStatus
+        /// itself never raises a change notice.
+        /// </summary>
+        private int confirmQty;
+        public int ConfirmQty
+        {
+            get
+            {
+                return confirmQty;
+            }
+            set
+            {
+                if (confirmQty == value)
+                {
+                    QtyStatus = string.Empty;
+                    if (confirmQty == 0)
+                        QtyStatus = "UPDATE";
+                    return;
+                }
+                confirmQty = value;
+                QtyStatus = "UPDATE";
+                OnPropertyChanged();
+            }
+        }
+
+        public int InventoryQty { get; set; } = 0;
+        public bool IsChecked { get; set; }
+    }
+
+    [SQLite.Table("OrderLine")]
+    public class OrderLineModel : BaseModel
+    {
+        [SQLite.NotNull]
+        public int OrderID { get; set; }
+        [SQLite.NotNull]
+        public int ProductID { get; set; }
+        [SQLite.NotNull]
+        public int OrderQty { get; set; } = 0;
+        [SQLite.NotNull]
+        public int ConfirmQty { get; set; } = 0;
+        [SQLite.NotNull]
+        public double Cost { get; set; }
+        [SQLite.NotNull]
+        public double Price { get; set; }
+
+        public string CreateDate { get; set; }
+
+        public string ModifiedDate { get; set; }
+
+        [SQLite.NotNull]
+        public string IsUsed { get; set; } = "Y";
+
+    }
+    [SQLite.Table("Order")]
+    public class OrderModel : BaseModel
+    {
+        /// <summary>
+        /// Dates are kept as strings, so sorting and comparison follow their text form.
+        /// </summary>
+        [SQLite.NotNull]
+        public string OrderDate { get; set; }
+        public string ConfirmDate { get; set; }
+        [SQLite.NotNull]
+        public string OrderType { get; set; }
+        [SQLite.NotNull]
+        public int PartnerID { get; set; }
+        public string Comment { get; set; }
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+        [SQLite.NotNull]
+        public string IsUsed { get; set; } = "Y";
+        [SQLite.NotNull]
+        public string IsInspection { get; set; } = "N";
+    }
+    public class PartnerDto : BindableObject
+    {
+        public int ID { get; set; }
+        public string PartnerType { get; set; }
+        private string _partnerTypeName { get; set; }
+        public string PartnerTypeName { get; set; }
+        /// <summary>
+        /// PartnerName is stored in _partnerTypeName. PartnerTypeName is a separate auto-property
+        /// and does not read or change this value.
+        /// </summary>
+        public string PartnerName
+        {
+            get
+            {
+                return _partnerTypeName;
+            }
+            set
+            {
+                if (_partnerTypeName == value)
+                {
+                    return;
+                }
+                _partnerTypeName = value;
+                OnPropertyChanged();
+            }
+        }
+        public string Phone { get; set; }
+        public string Email { get; set; }
+        public string Comment { get; set; }
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+        public string IsUsed { get; set; } = "Y";
+    }
+    [SQLite.Table("Product")]
+    public class ProductModel : BaseModel
+    {
+        [SQLite.NotNull]
+        public string ProductName { get; set; }
+        /// <summary>
+        /// The unique index allows only one product per barcode. An insert with an existing barcode
+        /// fails.
+        /// </summary>
+        [SQLite.NotNull]
+        [SQLite.Indexed("uidx_product_barcode", 1, Unique = true)]
+        public string Barcode { get; set; }
+        [SQLite.NotNull]
+        public string Location { get; set; } = "";
+        public double Cost { get; set; } = 0;
+        public double Price { get; set; } = 0;
+        [SQLite.NotNull]
+        public string Category { get; set; } = "";
+        public string Comment { get; set; }
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+        [SQLite.NotNull]
+        public string IsUsed { get; set; } = "Y";
+    }
+    public class ScannerStatusModel
+    {
+        public string Status { get; set; }
+        public bool IsCameraViewHide { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using VisionInventory.Models;
+using VisionInventory.Services;
+using VisionInventory.ViewModels;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using NPOI.HSSF.Util;
+using NPOI.HSSF.UserModel;
+using VisionInventory.Views;
+	using ExcelDataReader;
+using Newtonsoft.Json;
+
+namespace VisionInventory.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InventoryDailyPage : ContentPage
+    {
+    }
+}
