@@ -13,9 +13,12 @@ using Android.Widget;
 using Java.Lang;
 using Newtonsoft.Json;
 using VisionInventory.Helpers;
+using VisionInventory.Models;
 using VisionInventory.Views;
 using Xamarin.Forms.Platform.Android;
 using AndroidView = Android.Gms.Vision.Barcodes;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CameraPreview), typeof(VisionInventory.Droid.CameraPreviewRenderer))]
 
 namespace VisionInventory.Droid
 {
@@ -87,8 +90,8 @@ namespace VisionInventory.Droid
                 var format = Xamarin.Forms.Application.Current.Properties["SupportBarcodeFormat"].ToString();
 
                 var availableFormat = JsonConvert.DeserializeObject<List<Helpers.BarcodeFormat>>(format);
-                // ALL_FORMATS anywhere in the list wins over every other entry.
-                if (availableFormat.Contains(Helpers.BarcodeFormat.ALL_FORMATS))
+                // AllFormats anywhere in the list wins over every other entry.
+                if (availableFormat.Contains(Helpers.BarcodeFormat.AllFormats))
                 {
                     detector = new BarcodeDetector.Builder(Android.App.Application.Context).Build();
                 }
@@ -158,19 +161,19 @@ namespace VisionInventory.Droid
 
             var barcodeDictionary = new Dictionary<Helpers.BarcodeFormat, AndroidView.BarcodeFormat>
             {
-                { Helpers.BarcodeFormat.CODABAR,AndroidView.BarcodeFormat.Codabar },
-                { Helpers.BarcodeFormat.PDF417,AndroidView.BarcodeFormat.Pdf417 },
-                { Helpers.BarcodeFormat.QR_CODE,AndroidView.BarcodeFormat.QrCode },
-                { Helpers.BarcodeFormat.UPC_A,AndroidView.BarcodeFormat.UpcA },
-                { Helpers.BarcodeFormat.UPC_E,AndroidView.BarcodeFormat.UpcE },
-                { Helpers.BarcodeFormat.DATA_MATRIX,AndroidView.BarcodeFormat.DataMatrix },
-                { Helpers.BarcodeFormat.CODE_128,AndroidView.BarcodeFormat.Code128 },
-                { Helpers.BarcodeFormat.CODE_39,AndroidView.BarcodeFormat.Code39 },
-                { Helpers.BarcodeFormat.CODE_93,AndroidView.BarcodeFormat.Code93 },
-                { Helpers.BarcodeFormat.EAN_13,AndroidView.BarcodeFormat.Ean13 },
-                { Helpers.BarcodeFormat.EAN_8,AndroidView.BarcodeFormat.Ean8 },
-                { Helpers.BarcodeFormat.ITF,AndroidView.BarcodeFormat.Itf },
-                { Helpers.BarcodeFormat.EVERY_ONE_D,AndroidView.BarcodeFormat.Itf }
+                { Helpers.BarcodeFormat.Codabar,AndroidView.BarcodeFormat.Codabar },
+                { Helpers.BarcodeFormat.Pdf417,AndroidView.BarcodeFormat.Pdf417 },
+                { Helpers.BarcodeFormat.QrCode,AndroidView.BarcodeFormat.QrCode },
+                { Helpers.BarcodeFormat.UpcA,AndroidView.BarcodeFormat.UpcA },
+                { Helpers.BarcodeFormat.UpcE,AndroidView.BarcodeFormat.UpcE },
+                { Helpers.BarcodeFormat.DataMatrix,AndroidView.BarcodeFormat.DataMatrix },
+                { Helpers.BarcodeFormat.Code128,AndroidView.BarcodeFormat.Code128 },
+                { Helpers.BarcodeFormat.Code39,AndroidView.BarcodeFormat.Code39 },
+                { Helpers.BarcodeFormat.Code93,AndroidView.BarcodeFormat.Code93 },
+                { Helpers.BarcodeFormat.Ean13,AndroidView.BarcodeFormat.Ean13 },
+                { Helpers.BarcodeFormat.Ean8,AndroidView.BarcodeFormat.Ean8 },
+                { Helpers.BarcodeFormat.Itf,AndroidView.BarcodeFormat.Itf },
+                { Helpers.BarcodeFormat.EveryOneD,AndroidView.BarcodeFormat.Itf }
             };
 
             foreach (var item in barcodeFormat)

@@ -24,6 +24,69 @@ namespace VisionInventory.Models
         public string Name { get; set; }
     }
     /// <summary>
+    /// One ledger row: a product's opening stock (AA), the day's movements and its closing stock
+    /// (ZZ) on one day.
+    /// </summary>
+    public class InventoryBookDto
+    {
+        public string InventoryDateShort { get; set; }
+        public string InventoryDate { get; set; }
+        public int ProductID { get; set; }
+        public string Barcode { get; set; }
+        public string ProductName { get; set; }
+        public string Location { get; set; }
+        public string Category { get; set; }
+        public double AA { get; set; }
+        public double IB { get; set; }
+        public double IR { get; set; }
+        public double OB { get; set; }
+        public double OR { get; set; }
+        public double SA { get; set; }
+        public double ZZ { get; set; }
+    }
+    /// <summary>
+    /// One product's closing stock on each day of a month; days past the month's end stay 0.
+    /// </summary>
+    public class InventoryDailyDto
+    {
+        public int ProductID { get; set; }
+        public string Barcode { get; set; }
+        public string ProductName { get; set; }
+        public string Location { get; set; }
+        public string Category { get; set; }
+        public double Day1 { get; set; }
+        public double Day2 { get; set; }
+        public double Day3 { get; set; }
+        public double Day4 { get; set; }
+        public double Day5 { get; set; }
+        public double Day6 { get; set; }
+        public double Day7 { get; set; }
+        public double Day8 { get; set; }
+        public double Day9 { get; set; }
+        public double Day10 { get; set; }
+        public double Day11 { get; set; }
+        public double Day12 { get; set; }
+        public double Day13 { get; set; }
+        public double Day14 { get; set; }
+        public double Day15 { get; set; }
+        public double Day16 { get; set; }
+        public double Day17 { get; set; }
+        public double Day18 { get; set; }
+        public double Day19 { get; set; }
+        public double Day20 { get; set; }
+        public double Day21 { get; set; }
+        public double Day22 { get; set; }
+        public double Day23 { get; set; }
+        public double Day24 { get; set; }
+        public double Day25 { get; set; }
+        public double Day26 { get; set; }
+        public double Day27 { get; set; }
+        public double Day28 { get; set; }
+        public double Day29 { get; set; }
+        public double Day30 { get; set; }
+        public double Day31 { get; set; }
+    }
+    /// <summary>
     /// No unique index, so the schema accepts several rows for the same date, product and type.
     /// </summary>
     [SQLite.Table("InventoryDaily")]
@@ -37,6 +100,15 @@ namespace VisionInventory.Models
         public string InventoryType { get; set; }
         public double InventoryQty { get; set; } = 0;
 
+    }
+    public class InventoryDto
+    {
+        public int ProductID { get; set; }
+        public string Barcode { get; set; }
+        public string ProductName { get; set; }
+        public string Location { get; set; }
+        public string Category { get; set; }
+        public double InventoryQty { get; set; }
     }
     [SQLite.Table("Inventory")]
     public class InventoryModel : BaseModel
@@ -325,6 +397,58 @@ namespace VisionInventory.Models
         public string ModifiedDate { get; set; }
         public string IsUsed { get; set; } = "Y";
     }
+    [SQLite.Table("Partner")]
+    public class PartnerModel : BaseModel
+    {
+        /// <summary>
+        /// "S" for a supplier, "C" for a customer.
+        /// </summary>
+        [SQLite.NotNull]
+        public string PartnerType { get; set; }
+        [SQLite.NotNull]
+        public string PartnerName { get; set; }
+        public string Phone { get; set; }
+        public string Email { get; set; }
+        [SQLite.NotNull]
+        public string IsUsed { get; set; } = "Y";
+        public string Comment { get; set; }
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+    }
+    /// <summary>
+    /// Carries the Product table columns. Only Barcode raises PropertyChanged, because a scan sets
+    /// it while the product page shows it.
+    /// </summary>
+    public class ProductDto : BindableObject
+    {
+        public int ID { get; set; }
+        public string ProductName { get; set; }
+        private string _barcode;
+        public string Barcode
+        {
+            get
+            {
+                return _barcode;
+            }
+            set
+            {
+                if (_barcode == value)
+                {
+                    return;
+                }
+                _barcode = value;
+                OnPropertyChanged();
+            }
+        }
+        public string Location { get; set; }
+        public string Category { get; set; }
+        public double Cost { get; set; }
+        public double Price { get; set; }
+        public string Comment { get; set; }
+        public string IsUsed { get; set; } = "Y";
+        public string CreatedDate { get; set; }
+        public string ModifiedDate { get; set; }
+    }
     [SQLite.Table("Product")]
     public class ProductModel : BaseModel
     {
@@ -353,5 +477,20 @@ namespace VisionInventory.Models
     {
         public string Status { get; set; }
         public bool IsCameraViewHide { get; set; }
+    }
+    public enum ScannerStatus
+    {
+        Connected,
+        Disconnected
+    }
+    /// <summary>
+    /// In the settings page's resolution picker order.
+    /// </summary>
+    public enum VideoResolution
+    {
+        Default,
+        Res480p,
+        Res720p,
+        Resp1080
     }
 }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.CommunityToolkit.ObjectModel;
+using ExcelDataReader;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Xamarin.Essentials.Permissions;
@@ -368,7 +369,7 @@ namespace VisionInventory.ViewModels
                 Title = Resx.AppResources.ProductDeatil
             };
 
-            var page = new Views.ProductNewPage
+            var page = new Views.ProductNewPage(vm)
             {
                 BindingContext = vm
             };
@@ -405,7 +406,7 @@ namespace VisionInventory.ViewModels
                 Title = Resx.AppResources.ProductNew
             };
 
-            var page = new Views.ProductNewPage
+            var page = new Views.ProductNewPage(vm)
             {
                 BindingContext = vm
             };

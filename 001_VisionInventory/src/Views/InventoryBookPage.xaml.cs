@@ -294,7 +294,7 @@ namespace VisionInventory.Views
             {
                 Style = (Style)Application.Current.Resources["gridStyle"],
                 SelectionMode = SelectionMode.Single,
-                ItemTemplate = new DataTemplate(LoadInventoryItemTemplate)
+                ItemTemplate = new DataTemplate(new d().LoadDataTemplate)
             };
             Grid.SetRow(inventoryList, 1);
             inventoryList.SetBinding(ItemsView.ItemsSourceProperty, "Inventorys");

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VisionInventory.Models;
-using VisionInventory.Services;
 using VisionInventory.ViewModels;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -16,5 +15,11 @@ namespace VisionInventory.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InventoryDailyPage : ContentPage
     {
+        public InventoryDailyPage()
+        {
+            // InitializeComponent also creates the view model that the XAML sets as
+            // BindingContext.
+            InitializeComponent();
+        }
     }
 }

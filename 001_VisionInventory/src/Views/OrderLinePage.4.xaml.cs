@@ -12,6 +12,11 @@ namespace VisionInventory.Views
         private sealed partial class OrderLineTemplate
         {
             /// <summary>
+            /// The page whose handlers and view model the row's controls use.
+            /// </summary>
+            internal OrderLinePage root;
+
+            /// <summary>
             /// Builds one order-line row in code: a 3-row by 6-column grid whose bindings resolve
             /// against the row's item, except the TextChanged command, which resolves against the
             /// page. Columns run tick box, name, stock qty, minus, confirmed qty, plus.

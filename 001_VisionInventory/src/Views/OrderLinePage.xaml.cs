@@ -17,6 +17,8 @@ namespace VisionInventory.Views
         public OrderLinePage()
         {
             InitializeComponent();
+            // The rows are built in code: check box, quantity entry and the -/+ buttons.
+            collection.ItemTemplate = new DataTemplate(new OrderLineTemplate { root = this }.LoadDataTemplate);
         }
         protected override void OnAppearing()
         {

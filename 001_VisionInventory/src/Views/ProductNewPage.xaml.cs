@@ -10,6 +10,11 @@ namespace VisionInventory.Views
     {
         ProductNewViewModel _viewModel;
 
+        /// <summary>
+        /// Optional callback; invoked with the view model's _productD when the page disappears.
+        /// </summary>
+        public System.Action<int> Completed;
+
         public ProductNewPage(ProductNewViewModel viewModel)
         {
             InitializeComponent();
@@ -17,6 +22,25 @@ namespace VisionInventory.Views
             // Assigned once so XAML bindings and the stored field share the same view model
             // instance passed by the caller.
             this.BindingContext = _viewModel = viewModel;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            _viewModel.ToolbarControl(this);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // Reported only for a new product, as on the partner page, so a viewed product is
+            // not added to the list a second time.
+            if (_viewModel.SelectedProduct.ID == 0)
+            {
+                Completed?.Invoke(_viewModel._productD);
+            }
         }
 
     }

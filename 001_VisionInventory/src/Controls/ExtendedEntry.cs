@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace VisionInventory.Controls
+{
+    public class ExtendedEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,169 @@
+// Headless stand-in for Xamarin.Forms.Platform.Android's Forms.Init: it gives Xamarin.Forms the
+// platform services of a phone with no screen (main-thread work runs inline), the device
+// information, system resources, a store for Application.Properties kept in a file, answers to
+// DisplayAlert, and the code-page encodings the device runtime has.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            Device.PlatformServices = new HeadlessPlatformServices();
+            Device.Info = new HeadlessDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
+            DependencyService.Register<IDeserializer, FileDeserializer>();
+            Internals.Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            if (!IsInitialized)
+            {
+                MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), "Xamarin.SendAlert", (page, arguments) =>
+                {
+                    var answer = arguments.Cancel == null || Platform.Android.Platform.AcceptAlerts;
+                    Console.WriteLine($"[alert] {arguments.Title}: {arguments.Message} -> {(answer ? arguments.Accept : arguments.Cancel)}");
+                    arguments.SetResult(answer);
+                });
+            }
+            IsInitialized = true;
+        }
+
+        class HeadlessDeviceInfo : DeviceInfo
+        {
+            public override Size PixelScreenSize => new Size(1080, 1920);
+
+            public override Size ScaledScreenSize => new Size(360, 640);
+
+            public override double ScalingFactor => 3;
+        }
+
+        class HeadlessSystemResources : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        class HeadlessTicker : Ticker
+        {
+            Timer timer;
+
+            protected override void EnableTimer() => timer = new Timer(_ => SendSignals(), null, 0, 16);
+
+            protected override void DisableTimer() => timer?.Dispose();
+        }
+
+        /// <summary>
+        /// Keeps Application.Properties in a file of the app's data folder, as the device does.
+        /// </summary>
+        class FileDeserializer : IDeserializer
+        {
+            static string FilePath => Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "PropertyStore.forms");
+
+            static DataContractSerializer Serializer => new DataContractSerializer(typeof(Dictionary<string, object>));
+
+            public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+            {
+                if (!File.Exists(FilePath))
+                    return Task.FromResult<IDictionary<string, object>>(null);
+                using (var stream = File.OpenRead(FilePath))
+                    return Task.FromResult((IDictionary<string, object>)Serializer.ReadObject(stream));
+            }
+
+            public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+            {
+                using (var stream = File.Create(FilePath))
+                    Serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+                return Task.CompletedTask;
+            }
+        }
+
+        class HeadlessPlatformServices : IPlatformServices
+        {
+            public bool IsInvokeRequired => false;
+
+            public string RuntimePlatform => Device.Android;
+
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+            public void BeginInvokeOnMainThread(Action action) => action();
+
+            public Ticker CreateTicker() => new HeadlessTicker();
+
+            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+            public string GetHash(string input) => GetMD5Hash(input);
+
+            public string GetMD5Hash(string input) =>
+                string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+            {
+                switch (size)
+                {
+                    case NamedSize.Micro: return 10;
+                    case NamedSize.Small: return 14;
+                    case NamedSize.Medium: return 17;
+                    case NamedSize.Large: return 22;
+                    case NamedSize.Title: return 24;
+                    case NamedSize.Subtitle: return 16;
+                    case NamedSize.Header: return 14;
+                    case NamedSize.Caption: return 12;
+                    default: return 14;
+                }
+            }
+
+            public Color GetNamedColor(string name) => Color.Default;
+
+            public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+            {
+                using (var client = new HttpClient())
+                    return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
+            }
+
+            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+
+            public void OpenUriAction(Uri uri) => Console.WriteLine($"[open] {uri}");
+
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ =>
+                {
+                    if (!callback())
+                        timer.Dispose();
+                }, null, interval, interval);
+            }
+
+            // There is no window here; the launcher leaves when it is done.
+            public void QuitApplication()
+            {
+            }
+
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
+                new SizeRequest(new Size(0, 0));
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        {
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using VisionInventory.Data;
+using VisionInventory.Droid;
+using VisionInventory.Models;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VisionInventory.Tests
+{
+    /// <summary>
+    /// Starts the app the way Android does, through MainActivity, on a device data folder of this
+    /// test run, and waits for what the app does in the background.
+    /// </summary>
+    public static class AppHost
+    {
+        static readonly object consoleLock = new object();
+        static StringWriter console = new StringWriter();
+        static int unique;
+
+        static AppHost()
+        {
+            Environment.SetEnvironmentVariable("DEVICE_DATA", Path.Combine(Path.GetTempPath(), "vi-tests-" + Guid.NewGuid().ToString("N")));
+            Console.SetOut(TextWriter.Synchronized(console));
+        }
+
+        public static Xamarin.Forms.Application Start()
+        {
+            new MainActivity().PerformCreate(new Android.OS.Bundle());
+            return Xamarin.Forms.Application.Current;
+        }
+
+        public static Xamarin.Forms.INavigation Navigation => Xamarin.Forms.Application.Current.MainPage.Navigation;
+
+        public static Xamarin.Forms.Page TopPage => Navigation.NavigationStack.Last();
+
+        /// <summary>
+        /// What the app has printed (alerts, snack bars, shares) since the last call.
+        /// </summary>
+        public static string TakeOutput()
+        {
+            lock (consoleLock)
+            {
+                var text = console.ToString();
+                console.GetStringBuilder().Clear();
+                return text;
+            }
+        }
+
+        public static void Until(Func<bool> condition, string what = "condition")
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("Timed out waiting for " + what);
+                Thread.Sleep(20);
+            }
+        }
+
+        public static string NewBarcode() => $"T{DateTime.UtcNow:HHmmssfff}{Interlocked.Increment(ref unique)}";
+
+        public static async Task<ProductModel> NewProductAsync(string name = "Widget")
+        {
+            var product = new ProductModel { ProductName = name, Barcode = NewBarcode(), Location = "A1", Category = "Tools", Cost = 2, Price = 5 };
+            var db = await InventoryDB.Instance;
+            await db.InsertAsync(product);
+            return product;
+        }
+
+        public static async Task<OrderModel> NewOrderAsync(string orderType, int partnerID = 0, string date = null)
+        {
+            date ??= DateTime.Now.ToString("yyyy-MM-dd");
+            var order = new OrderModel { OrderDate = date, ConfirmDate = date, OrderType = orderType, PartnerID = partnerID };
+            await (await InventoryDB.Instance).InsertAsync(order);
+            return order;
+        }
+    }
+}
