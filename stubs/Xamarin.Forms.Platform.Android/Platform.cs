@@ -1,9 +1,12 @@
 // Headless stand-in for Xamarin.Forms.Platform.Android: the activity that loads the application,
 // the navigation a phone does (pages appear and disappear as they are pushed and popped, and are
 // platform-enabled as they appear), renderers created for the elements of a shown page that have
-// one exported, and the user's answer to alerts.
+// one exported, the rows a collection view shows (its item template made for each item, as its
+// renderer does for the rows on screen), and the user's answer to alerts.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Android.Content;
@@ -84,9 +87,11 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Show(Page page, Context context)
         {
-            foreach (var element in Descendants(page).OfType<VisualElement>())
+            foreach (var element in Descendants(page).OfType<VisualElement>().ToList())
             {
                 element.IsPlatformEnabled = true;
+                if (element is ItemsView itemsView)
+                    ShowRows(itemsView);
                 if (GetRenderer(element) == null && Registrar.Registered.GetHandlerType(element.GetType()) != null)
                     CreateRendererWithContext(element, context);
             }
@@ -104,6 +109,60 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     renderer.Dispose();
                     renderers.Remove(element);
+                }
+            }
+        }
+
+        static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> rows = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        /// <summary>
+        /// Keeps one row view per item of the items view, made from its item template and bound
+        /// to the item, following the changes of its items.
+        /// </summary>
+        static void ShowRows(ItemsView itemsView)
+        {
+            if (rows.TryGetValue(itemsView, out _))
+                return;
+            var shown = new Dictionary<object, View>(ReferenceEqualityComparer.Instance);
+            rows.Add(itemsView, shown);
+            INotifyCollectionChanged source = null;
+            NotifyCollectionChangedEventHandler changed = (sender, e) => SyncRows(itemsView, shown);
+            void Attach()
+            {
+                if (source != null)
+                    source.CollectionChanged -= changed;
+                source = itemsView.ItemsSource as INotifyCollectionChanged;
+                if (source != null)
+                    source.CollectionChanged += changed;
+                SyncRows(itemsView, shown);
+            }
+            itemsView.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName || e.PropertyName == ItemsView.ItemTemplateProperty.PropertyName)
+                    Attach();
+            };
+            Attach();
+        }
+
+        static void SyncRows(ItemsView itemsView, Dictionary<object, View> shown)
+        {
+            lock (shown)
+            {
+                var items = itemsView.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                foreach (var gone in shown.Keys.Except(items, ReferenceEqualityComparer.Instance).ToList())
+                {
+                    itemsView.RemoveLogicalChild(shown[gone]);
+                    shown.Remove(gone);
+                }
+                if (itemsView.ItemTemplate == null)
+                    return;
+                foreach (var item in items.Where(i => !shown.ContainsKey(i)))
+                {
+                    var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
+                    var view = (View)template.CreateContent();
+                    view.BindingContext = item;
+                    shown[item] = view;
+                    itemsView.AddLogicalChild(view);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -6,6 +7,7 @@ using System.Threading.Tasks;
 using VisionInventory.Data;
 using VisionInventory.Droid;
 using VisionInventory.Models;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,15 +30,27 @@ namespace VisionInventory.Tests
             Console.SetOut(TextWriter.Synchronized(console));
         }
 
-        public static Xamarin.Forms.Application Start()
+        public static Application Start()
         {
             new MainActivity().PerformCreate(new Android.OS.Bundle());
-            return Xamarin.Forms.Application.Current;
+            WaitForDatabase();
+            return Application.Current;
         }
 
-        public static Xamarin.Forms.INavigation Navigation => Xamarin.Forms.Application.Current.MainPage.Navigation;
+        /// <summary>
+        /// InventoryDB creates its indexes and triggers without awaiting them; a person takes
+        /// longer to reach the first order line than that does.
+        /// </summary>
+        static void WaitForDatabase()
+        {
+            InventoryDB.Instance.GetAwaiter().GetResult();
+            using var connection = new SQLite.SQLiteConnection(Constants.DatabasePath);
+            Until(() => connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type IN ('trigger', 'index') AND sql IS NOT NULL") >= 15, "the database's indexes and triggers");
+        }
 
-        public static Xamarin.Forms.Page TopPage => Navigation.NavigationStack.Last();
+        public static INavigation Navigation => Application.Current.MainPage.Navigation;
+
+        public static Page TopPage => Navigation.NavigationStack.Last();
 
         /// <summary>
         /// What the app has printed (alerts, snack bars, shares) since the last call.
@@ -60,6 +74,27 @@ namespace VisionInventory.Tests
                     throw new TimeoutException("Timed out waiting for " + what);
                 Thread.Sleep(20);
             }
+        }
+
+        public static IEnumerable<Element> Descendants(this Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        public static T Find<T>(this Element element, Func<T, bool> match = null) where T : Element =>
+            element.Descendants().OfType<T>().First(e => match == null || match(e));
+
+        /// <summary>
+        /// The row a collection view shows for an item.
+        /// </summary>
+        public static View Row(this ItemsView itemsView, object item) =>
+            ((IElementController)itemsView).LogicalChildren.OfType<View>().First(v => v.BindingContext == item);
+
+        public static void Tap(this View view) =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
+        public static void Run(this System.Windows.Input.ICommand command, object parameter = null)
+        {
+            Assert.True(command.CanExecute(parameter), "the command is enabled");
+            command.Execute(parameter);
         }
 
         public static string NewBarcode() => $"T{DateTime.UtcNow:HHmmssfff}{Interlocked.Increment(ref unique)}";
