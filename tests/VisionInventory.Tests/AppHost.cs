@@ -85,8 +85,12 @@ namespace VisionInventory.Tests
         /// <summary>
         /// The row a collection view shows for an item.
         /// </summary>
-        public static View Row(this ItemsView itemsView, object item) =>
-            ((IElementController)itemsView).LogicalChildren.OfType<View>().First(v => v.BindingContext == item);
+        public static View Row(this ItemsView itemsView, object item)
+        {
+            View Shown() => ((IElementController)itemsView).LogicalChildren.OfType<View>().FirstOrDefault(v => v.BindingContext == item);
+            Until(() => Shown() != null, "the row");
+            return Shown();
+        }
 
         public static void Tap(this View view) =>
             view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
