@@ -55,6 +55,17 @@ namespace VisionInventory.Tests
         /// <summary>
         /// What the app has printed (alerts, snack bars, shares) since the last call.
         /// </summary>
+        public static string Output
+        {
+            get
+            {
+                lock (consoleLock)
+                    return console.ToString();
+            }
+        }
+
+        public static void WaitForOutput(string text) => Until(() => Output.Contains(text), text);
+
         public static string TakeOutput()
         {
             lock (consoleLock)

@@ -120,7 +120,7 @@ namespace VisionInventory.Tests
 
             ((OrderNewViewModel)page.BindingContext).OKButtonCommand.Run(page);
 
-            Assert.Contains("[snackbar] Select Partner", AppHost.TakeOutput());
+            AppHost.WaitForOutput("[snackbar] Select Partner");
             Assert.Same(page, AppHost.TopPage);
             Assert.Equal(0, ((OrderNewViewModel)page.BindingContext).OrderID);
         }
