@@ -13,11 +13,21 @@ namespace Android.Hardware
 
         Camera() { }
 
+        /// <summary>
+        /// Whether this device's camera has a torch; without one, asking for it fails.
+        /// </summary>
+        public static bool HasFlash { get; set; } = true;
+
         public static Camera Open() => new Camera();
 
         public Parameters GetParameters() => parameters.Copy();
 
-        public void SetParameters(Parameters value) => parameters = value.Copy();
+        public void SetParameters(Parameters value)
+        {
+            if (value.FlashMode == "torch" && !HasFlash)
+                throw new Java.Lang.RuntimeException("setParameters failed");
+            parameters = value.Copy();
+        }
 
         public class Parameters : Java.Lang.Object
         {

@@ -21,6 +21,11 @@ namespace Java.Lang
         }
     }
 
+    public class RuntimeException : System.Exception
+    {
+        public RuntimeException(string message) : base(message) { }
+    }
+
     public class Class : Object
     {
         readonly Type type;
