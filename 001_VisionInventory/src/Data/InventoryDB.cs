@@ -618,7 +618,7 @@ FROM (
 	A.ProductID,
 	--일자별 기말 재고 = 실시간재고 - 누적값(해당일자 ~ Today) + 일자별 기말재고 
 	IFNULL(C.InventoryQty, 0) 
-	- SUM(B.InventoryQty) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW) --누적값
+	- IFNULL(SUM(B.InventoryQty) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW), 0) --누적값
 	+ CASE WHEN B.InventoryQty IS NULL THEN 0 ELSE B.InventoryQty END AS EndQty
 	FROM T1 A LEFT OUTER JOIN T2 B ON (A.InventoryDate = B.InventoryDate AND A.ProductID = B.ProductID)
 	LEFT OUTER JOIN Inventory C ON (A.ProductID = C.ProductID)
@@ -742,7 +742,7 @@ FROM (
 			IFNULL(B.SA, 0) 	AS 'SA',
 			--일자별 기말 재고 = 실시간재고 - 누적값(해당일자 ~ Today) + 일자별 기말재고
 			IFNULL(C.InventoryQty, 0) 
-			- SUM(B.ZZ) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW) --누적값
+			- IFNULL(SUM(B.ZZ) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW), 0) --누적값
 			+ CASE WHEN B.ZZ IS NULL THEN 0 ELSE B.ZZ END AS 'ZZ'
 		FROM T1 A LEFT OUTER JOIN T2 B ON (A.InventoryDate = B.InventoryDate AND A.ProductID = B.ProductID)
 		LEFT OUTER JOIN Inventory C ON (A.ProductID = C.ProductID)

@@ -195,7 +195,7 @@ namespace VisionInventory.Views
             Grid.SetRow(searchBar, 1);
             Grid.SetColumn(searchBar, 0);
             Grid.SetColumnSpan(searchBar, 6);
-            searchBar.SetBinding(SearchBar.TextProperty, "ProductSarg");
+            searchBar.SetBinding(SearchBar.TextProperty, "Barcode");
             searchBar.SetBinding(SearchBar.PlaceholderProperty, Translate("Barcode"));
             searchBar.Behaviors.Add(CreateTextChangedBehavior());
             searchGrid.Children.Add(searchBar);

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Gms.Vision;
+using NPOI.XSSF.UserModel;
+using VisionInventory.Controls;
+using VisionInventory.Data;
+using VisionInventory.Models;
+using VisionInventory.ViewModels;
+using VisionInventory.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace VisionInventory.Tests
+{
+    public class ReportTests
+    {
+        static async Task MoveAsync(ProductModel product, string orderType, string date, int qty)
+        {
+            var order = await AppHost.NewOrderAsync(orderType, 0, date);
+            await (await InventoryDB.Instance).InsertAsync(new OrderLineModel { OrderID = order.ID, ProductID = product.ID, OrderQty = qty, ConfirmQty = qty });
+        }
+
+        static Page Open(Func<MainAppViewModel, System.Windows.Input.ICommand> button)
+        {
+            AppHost.Start();
+            button((MainAppViewModel)AppHost.TopPage.BindingContext).Run();
+            AppHost.Until(() => AppHost.Navigation.NavigationStack.Count == 2, "the report page");
+            return AppHost.TopPage;
+        }
+
+        [Fact]
+        public async Task RealTimeListsStockFiltersSortsAndTakesAScannedBarcode()
+        {
+            var category = "Cat" + AppHost.NewBarcode();
+            var small = await AppHost.NewProductAsync("Bolt");
+            var large = await AppHost.NewProductAsync("Nut");
+            await (await InventoryDB.Instance).UpdateAsync(new ProductModel { ID = small.ID, ProductName = "Bolt", Barcode = small.Barcode, Location = "A1", Category = category });
+            await (await InventoryDB.Instance).UpdateAsync(new ProductModel { ID = large.ID, ProductName = "Nut", Barcode = large.Barcode, Location = "A1", Category = category });
+            await MoveAsync(small, "IB", "2026-01-05", 3);
+            await MoveAsync(large, "IB", "2026-01-05", 9);
+            var page = Open(m => m.InventoryRealTimeCommand);
+            var vm = (InventoryRealTimeViewModel)page.BindingContext;
+
+            vm.Category = category;
+            vm.SearchCommand.Run();
+            AppHost.Until(() => vm.Inventorys.Count == 2 && vm.IsControlEnable, "the stock");
+            page.Find<DataGridHeader>(h => h.FieldName == "InventoryQty").Tap();
+            Assert.Equal(new[] { 9.0, 3.0 }, vm.Inventorys.Select(i => i.InventoryQty));
+
+            page.Find<ExtendedEntry>(e => e.Placeholder == "Product Name").Text = "Bo";
+            Assert.Equal(small.Barcode, vm.Inventorys.Single().Barcode);
+
+            CameraSource.Running.Capture(new Android.Gms.Vision.Barcodes.Barcode { RawValue = large.Barcode, Format = Android.Gms.Vision.Barcodes.BarcodeFormat.Code128, BoundingBox = new Android.Graphics.Rect(10, 10, 50, 50) });
+            Assert.Equal(large.Barcode, vm.Barcode);
+        }
+
+        [Fact]
+        public async Task DailyWorksEachDaysClosingStockBackFromTheLiveStock()
+        {
+            var product = await AppHost.NewProductAsync();
+            await MoveAsync(product, "IB", "2026-02-01", 48);
+            await MoveAsync(product, "IB", "2026-03-10", 5);
+            await MoveAsync(product, "OB", "2026-03-20", 3);
+            var vm = (InventoryDailyViewModel)Open(m => m.InventoryDailyCommand).BindingContext;
+
+            vm.InventoryDate = new DateTime(2026, 3, 15);
+            vm.Barcode = product.Barcode;
+            vm.SearchCommand.Run();
+
+            AppHost.Until(() => vm.Inventorys.Count == 1 && vm.IsControlEnable, "the month");
+            var row = vm.Inventorys[0];
+            Assert.Equal((48.0, 53.0, 53.0, 50.0, 50.0), (row.Day9, row.Day10, row.Day15, row.Day20, row.Day31));
+        }
+
+        [Fact]
+        public async Task BookShowsOpeningMovementsAndClosingForTheBarcodeSearched()
+        {
+            var product = await AppHost.NewProductAsync();
+            await MoveAsync(product, "IB", "2026-04-01", 20);
+            await MoveAsync(product, "IB", "2026-04-02", 10);
+            await MoveAsync(product, "OB", "2026-04-02", 4);
+            var page = Open(m => m.InventoryBookCommand);
+            var vm = (InventoryBookViewModel)page.BindingContext;
+
+            page.Find<SearchBar>().Text = product.Barcode;
+            vm.DateFrom = new DateTime(2026, 4, 2);
+            vm.DateTo = new DateTime(2026, 4, 4);
+            vm.SearchCommand.Run();
+
+            AppHost.Until(() => vm.Inventorys.Count == 3 && vm.IsControlEnable, "the ledger");
+            var row = vm.Inventorys.Single(r => r.InventoryDate == "2026-04-02");
+            Assert.Equal(("04-02", 20.0, 10.0, 4.0, 26.0), (row.InventoryDateShort, row.AA, row.IB, row.OB, row.ZZ));
+            row = vm.Inventorys.Single(r => r.InventoryDate == "2026-04-04");
+            Assert.Equal((26.0, 0.0, 26.0), (row.AA, row.IB, row.ZZ));
+        }
+
+        [Fact]
+        public async Task ExportSharesTheListedStockAndNothingWhenEmpty()
+        {
+            var product = await AppHost.NewProductAsync();
+            await MoveAsync(product, "IB", "2026-01-05", 2);
+            var vm = (InventoryRealTimeViewModel)Open(m => m.InventoryRealTimeCommand).BindingContext;
+            var before = Share.LastRequest;
+            vm.ExportToExcelCommand.Run();
+            AppHost.Until(() => vm.IsControlEnable, "the empty export");
+            Assert.Same(before, Share.LastRequest);
+
+            vm.Barcode = product.Barcode;
+            vm.SearchCommand.Run();
+            AppHost.Until(() => vm.Inventorys.Count == 1 && vm.IsControlEnable, "the stock");
+            vm.ExportToExcelCommand.Run();
+
+            AppHost.Until(() => Share.LastRequest != before, "the share sheet");
+            using var workbook = new XSSFWorkbook(Share.LastRequest.File.FullPath);
+            var row = workbook.GetSheetAt(0).GetRow(1);
+            Assert.Equal(product.Barcode, row.Cells.First(c => c.CellType == NPOI.SS.UserModel.CellType.String).StringCellValue);
+        }
+    }
+}
