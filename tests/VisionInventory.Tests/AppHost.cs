@@ -28,10 +28,13 @@ namespace VisionInventory.Tests
         {
             Environment.SetEnvironmentVariable("DEVICE_DATA", Path.Combine(Path.GetTempPath(), "vi-tests-" + Guid.NewGuid().ToString("N")));
             Console.SetOut(TextWriter.Synchronized(console));
+            // The tests read the English texts, whatever this machine's culture is.
+            VisionInventory.Helpers.Settings.Instance.Language = "en";
         }
 
         public static Application Start()
         {
+            TakeOutput();
             new MainActivity().PerformCreate(new Android.OS.Bundle());
             WaitForDatabase();
             return Application.Current;
@@ -79,7 +82,7 @@ namespace VisionInventory.Tests
         public static void Until(Func<bool> condition, string what = "condition")
         {
             var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
+            while (!Holds(condition))
             {
                 if (DateTime.UtcNow > deadline)
                     throw new TimeoutException("Timed out waiting for " + what);
@@ -108,8 +111,21 @@ namespace VisionInventory.Tests
 
         public static void Run(this System.Windows.Input.ICommand command, object parameter = null)
         {
-            Assert.True(command.CanExecute(parameter), "the command is enabled");
+            Until(() => command.CanExecute(parameter), "the command to be enabled");
             command.Execute(parameter);
+        }
+
+        // The app changes its lists from background tasks; a list read mid-change is read again.
+        static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         public static string NewBarcode() => $"T{DateTime.UtcNow:HHmmssfff}{Interlocked.Increment(ref unique)}";

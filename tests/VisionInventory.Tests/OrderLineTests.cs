@@ -203,7 +203,7 @@ namespace VisionInventory.Tests
                 FilePicker.NextFile = null;
             }
 
-            AppHost.WaitForOutput("Insert Count : 2\nReject Count : 1");
+            AppHost.WaitForOutput("[alert] Import Product: Insert Count : 2\nReject Count : 1");
             Assert.Equal((3, 2), (await StockAsync(first), await StockAsync(second)));
         }
 

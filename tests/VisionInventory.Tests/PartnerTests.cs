@@ -127,7 +127,7 @@ namespace VisionInventory.Tests
             try
             {
                 vm.ImportToExcelCommand.Run();
-                AppHost.WaitForOutput("Insert Count : 1\nUpdate Count : 1");
+                AppHost.WaitForOutput("[alert] Import Partner: Insert Count : 1\nUpdate Count : 1");
             }
             finally
             {

@@ -134,7 +134,7 @@ namespace VisionInventory.Tests
             try
             {
                 vm.ImportToExcelCommand.Run();
-                AppHost.WaitForOutput("Insert Count : 1\nUpdate Count : 1");
+                AppHost.WaitForOutput("[alert] Import Product: Insert Count : 1\nUpdate Count : 1");
             }
             finally
             {
