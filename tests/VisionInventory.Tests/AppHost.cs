@@ -128,6 +128,40 @@ namespace VisionInventory.Tests
             }
         }
 
+        /// <summary>
+        /// The user picks the file for the import command; waits for the import's report.
+        /// </summary>
+        public static void Import(System.Windows.Input.ICommand import, string file, string report)
+        {
+            Xamarin.Essentials.FilePicker.NextFile = file;
+            try
+            {
+                import.Run();
+                WaitForOutput(report);
+            }
+            finally
+            {
+                Xamarin.Essentials.FilePicker.NextFile = null;
+            }
+        }
+
+        /// <summary>
+        /// Runs the export command and opens the workbook it handed to the share sheet; with
+        /// nothing to export, checks that no share sheet opened and returns null.
+        /// </summary>
+        public static NPOI.XSSF.UserModel.XSSFWorkbook Export(System.Windows.Input.ICommand export, Func<bool> done, bool expectFile = true)
+        {
+            var before = Xamarin.Essentials.Share.LastRequest;
+            export.Run();
+            Until(() => done() && (!expectFile || Xamarin.Essentials.Share.LastRequest != before), "the export");
+            if (!expectFile)
+            {
+                Assert.Same(before, Xamarin.Essentials.Share.LastRequest);
+                return null;
+            }
+            return new NPOI.XSSF.UserModel.XSSFWorkbook(Xamarin.Essentials.Share.LastRequest.File.FullPath);
+        }
+
         public static string NewBarcode() => $"T{DateTime.UtcNow:HHmmssfff}{Interlocked.Increment(ref unique)}";
 
         public static async Task<ProductModel> NewProductAsync(string name = "Widget")

@@ -192,18 +192,9 @@ namespace VisionInventory.Tests
             var (page, vm, order) = await OpenAsync("IB");
             AppHost.TakeOutput();
 
-            FilePicker.NextFile = file;
-            try
-            {
-                vm.ImportToExcelCommand.Run();
-                AppHost.Until(() => vm.OrderLines.Count == 2 && vm.IsControlEnable, "the import");
-            }
-            finally
-            {
-                FilePicker.NextFile = null;
-            }
+            AppHost.Import(vm.ImportToExcelCommand, file, "[alert] Import Product: Insert Count : 2\nReject Count : 1");
 
-            AppHost.WaitForOutput("[alert] Import Product: Insert Count : 2\nReject Count : 1");
+            AppHost.Until(() => vm.OrderLines.Count == 2, "the imported lines");
             Assert.Equal((3, 2), (await StockAsync(first), await StockAsync(second)));
         }
 
@@ -231,19 +222,13 @@ namespace VisionInventory.Tests
         {
             var product = await AppHost.NewProductAsync();
             var (page, vm, _) = await OpenAsync("IB");
-            var before = Share.LastRequest;
-            vm.ExportToExcelCommand.Run();
-            AppHost.Until(() => vm.IsControlEnable, "the empty export");
-            Assert.Same(before, Share.LastRequest);
+            AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable, expectFile: false);
 
             Type(page, product.Barcode);
             AppHost.Until(() => vm.OrderLines.Count == 1 && vm.IsControlEnable, "the line");
-            vm.ExportToExcelCommand.Run();
+            using var workbook = AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable);
 
-            AppHost.Until(() => Share.LastRequest != before, "the share sheet");
-            var path = Share.LastRequest.File.FullPath;
-            Assert.StartsWith(FileSystem.CacheDirectory, path);
-            using var workbook = new XSSFWorkbook(path);
+            Assert.StartsWith(FileSystem.CacheDirectory, Share.LastRequest.File.FullPath);
             Assert.Equal(product.Barcode, workbook.GetSheetAt(0).GetRow(1).GetCell(0).StringCellValue);
         }
 

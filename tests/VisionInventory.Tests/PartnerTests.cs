@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using NPOI.XSSF.UserModel;
 using VisionInventory.Data;
 using VisionInventory.Models;
 using VisionInventory.ViewModels;
@@ -123,16 +122,7 @@ namespace VisionInventory.Tests
             var (_, vm) = Open();
             AppHost.Until(() => vm.Partners.Any(p => p.ID == known.ID) && vm.IsControlEnable, "the suppliers");
 
-            FilePicker.NextFile = file;
-            try
-            {
-                vm.ImportToExcelCommand.Run();
-                AppHost.WaitForOutput("[alert] Import Partner: Insert Count : 1\nUpdate Count : 1");
-            }
-            finally
-            {
-                FilePicker.NextFile = null;
-            }
+            AppHost.Import(vm.ImportToExcelCommand, file, "[alert] Import Partner: Insert Count : 1\nUpdate Count : 1");
 
             var suppliers = await (await InventoryDB.Instance).GetPartnersAsync("S");
             Assert.Equal("111", suppliers.Single(p => p.ID == known.ID).Phone);
@@ -145,17 +135,12 @@ namespace VisionInventory.Tests
             var supplier = await NewPartnerAsync("S", "Export " + AppHost.NewBarcode());
             var (page, vm) = Open();
             AppHost.Until(() => vm.Partners.Any(p => p.ID == supplier.ID) && vm.IsControlEnable, "the suppliers");
-            var before = Share.LastRequest;
             page.Find<SearchBar>().Text = "no such partner";
-            vm.ExportToExcelCommand.Run();
-            AppHost.Until(() => vm.IsControlEnable, "the empty export");
-            Assert.Same(before, Share.LastRequest);
+            AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable, expectFile: false);
 
             page.Find<SearchBar>().Text = supplier.PartnerName;
-            vm.ExportToExcelCommand.Run();
+            using var workbook = AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable);
 
-            AppHost.Until(() => Share.LastRequest != before, "the share sheet");
-            using var workbook = new XSSFWorkbook(Share.LastRequest.File.FullPath);
             var row = workbook.GetSheetAt(0).GetRow(1);
             Assert.Contains(row.Cells, c => c.CellType == NPOI.SS.UserModel.CellType.String && c.StringCellValue == supplier.PartnerName);
         }

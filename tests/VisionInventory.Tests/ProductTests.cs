@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Gms.Vision;
-using NPOI.XSSF.UserModel;
 using VisionInventory.Data;
 using VisionInventory.Models;
 using VisionInventory.ViewModels;
@@ -130,16 +129,7 @@ namespace VisionInventory.Tests
                 new object[] { fresh, "Imported", "C4", "Parts", 3, 4, "Y", "new" });
             var (_, vm) = await OpenAsync();
 
-            FilePicker.NextFile = file;
-            try
-            {
-                vm.ImportToExcelCommand.Run();
-                AppHost.WaitForOutput("[alert] Import Product: Insert Count : 1\nUpdate Count : 1");
-            }
-            finally
-            {
-                FilePicker.NextFile = null;
-            }
+            AppHost.Import(vm.ImportToExcelCommand, file, "[alert] Import Product: Insert Count : 1\nUpdate Count : 1");
 
             var db = await InventoryDB.Instance;
             Assert.Equal("Renamed", (await db.GetProduct4BarcodeAsync(known.Barcode)).ProductName);
@@ -151,17 +141,12 @@ namespace VisionInventory.Tests
         {
             var product = await AppHost.NewProductAsync();
             var (page, vm) = await OpenAsync();
-            var before = Share.LastRequest;
             page.Find<SearchBar>().Text = "no such product";
-            vm.ExportToExcelCommand.Run();
-            AppHost.Until(() => vm.IsControlEnable, "the empty export");
-            Assert.Same(before, Share.LastRequest);
+            AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable, expectFile: false);
 
             page.Find<SearchBar>().Text = product.Barcode;
-            vm.ExportToExcelCommand.Run();
+            using var workbook = AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable);
 
-            AppHost.Until(() => Share.LastRequest != before, "the share sheet");
-            using var workbook = new XSSFWorkbook(Share.LastRequest.File.FullPath);
             Assert.Equal(product.Barcode, workbook.GetSheetAt(0).GetRow(1).GetCell(0).StringCellValue);
         }
     }

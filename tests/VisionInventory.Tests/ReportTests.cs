@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Gms.Vision;
-using NPOI.XSSF.UserModel;
 using VisionInventory.Controls;
 using VisionInventory.Data;
 using VisionInventory.Models;
@@ -102,18 +101,13 @@ namespace VisionInventory.Tests
             var product = await AppHost.NewProductAsync();
             await MoveAsync(product, "IB", "2026-01-05", 2);
             var vm = (InventoryRealTimeViewModel)Open(m => m.InventoryRealTimeCommand).BindingContext;
-            var before = Share.LastRequest;
-            vm.ExportToExcelCommand.Run();
-            AppHost.Until(() => vm.IsControlEnable, "the empty export");
-            Assert.Same(before, Share.LastRequest);
+            AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable, expectFile: false);
 
             vm.Barcode = product.Barcode;
             vm.SearchCommand.Run();
             AppHost.Until(() => vm.Inventorys.Count == 1 && vm.IsControlEnable, "the stock");
-            vm.ExportToExcelCommand.Run();
+            using var workbook = AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable);
 
-            AppHost.Until(() => Share.LastRequest != before, "the share sheet");
-            using var workbook = new XSSFWorkbook(Share.LastRequest.File.FullPath);
             var row = workbook.GetSheetAt(0).GetRow(1);
             Assert.Equal(product.Barcode, row.Cells.First(c => c.CellType == NPOI.SS.UserModel.CellType.String).StringCellValue);
         }
