@@ -184,8 +184,8 @@ namespace Android.Util
 
 namespace Android.Text
 {
+    // The renderer imports this namespace and calls nothing in it.
     public static class TextUtils
     {
-        public static bool IsEmpty(string text) => string.IsNullOrEmpty(text);
     }
 }
