@@ -100,8 +100,9 @@ namespace VisionInventory.Tests
         public async Task ViewIsReadOnlyUntilEditThenSaves()
         {
             var product = await AppHost.NewProductAsync();
-            var (_, vm) = await OpenAsync();
-            vm.ViewCommand.Run(vm.Products.Single(p => p.Barcode == product.Barcode));
+            var (listPage, vm) = await OpenAsync();
+            var row = listPage.Find<CollectionView>().Row(vm.Products.Single(p => p.Barcode == product.Barcode));
+            vm.ViewCommand.Run(row.BindingContext);
             AppHost.Until(() => AppHost.TopPage is ProductNewPage, "the product");
             var page = (ProductNewPage)AppHost.TopPage;
             var viewVm = (ProductNewViewModel)page.BindingContext;
@@ -116,6 +117,7 @@ namespace VisionInventory.Tests
 
             AppHost.Until(() => AppHost.TopPage is ProductPage, "the list");
             Assert.Equal("Widget XL", (await (await InventoryDB.Instance).GetProduct4BarcodeAsync(product.Barcode)).ProductName);
+            Assert.Equal(new[] { product.Barcode, "B2", "Widget XL" }, row.Descendants().OfType<Label>().Take(3).Select(l => l.Text));
         }
 
         [Fact]

@@ -416,13 +416,30 @@ namespace VisionInventory.Models
         public string ModifiedDate { get; set; }
     }
     /// <summary>
-    /// Carries the Product table columns. Only Barcode raises PropertyChanged, because a scan sets
-    /// it while the product page shows it.
+    /// Carries the Product table columns. Barcode raises PropertyChanged because a scan sets it
+    /// while the product page shows it; ProductName, Location and Category raise it because the
+    /// edit page saves them on the list's own row, which shows them.
     /// </summary>
     public class ProductDto : BindableObject
     {
         public int ID { get; set; }
-        public string ProductName { get; set; }
+        private string _productName;
+        public string ProductName
+        {
+            get
+            {
+                return _productName;
+            }
+            set
+            {
+                if (_productName == value)
+                {
+                    return;
+                }
+                _productName = value;
+                OnPropertyChanged();
+            }
+        }
         private string _barcode;
         public string Barcode
         {
@@ -440,8 +457,40 @@ namespace VisionInventory.Models
                 OnPropertyChanged();
             }
         }
-        public string Location { get; set; }
-        public string Category { get; set; }
+        private string _location;
+        public string Location
+        {
+            get
+            {
+                return _location;
+            }
+            set
+            {
+                if (_location == value)
+                {
+                    return;
+                }
+                _location = value;
+                OnPropertyChanged();
+            }
+        }
+        private string _category;
+        public string Category
+        {
+            get
+            {
+                return _category;
+            }
+            set
+            {
+                if (_category == value)
+                {
+                    return;
+                }
+                _category = value;
+                OnPropertyChanged();
+            }
+        }
         public double Cost { get; set; }
         public double Price { get; set; }
         public string Comment { get; set; }
