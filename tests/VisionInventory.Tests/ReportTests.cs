@@ -96,6 +96,41 @@ namespace VisionInventory.Tests
         }
 
         [Fact]
+        public async Task AnEarlierMonthAndPeriodLeaveOutTheMovementsAfterThem()
+        {
+            var apple = await AppHost.NewProductAsync("Apple");
+            var carrot = await AppHost.NewProductAsync("Carrot");
+            await MoveAsync(apple, "IB", "2026-10-05", 10);
+            await MoveAsync(apple, "OB", "2026-10-12", 3);
+            await MoveAsync(apple, "SA", "2026-10-20", -2);
+            await MoveAsync(apple, "IB", "2026-11-03", 4);
+            await MoveAsync(carrot, "IB", "2026-11-03", 7);
+            await MoveAsync(apple, "OR", "2026-11-20", 1);
+            var daily = (InventoryDailyViewModel)Open(m => m.InventoryDailyCommand).BindingContext;
+
+            daily.InventoryDate = new DateTime(2026, 10, 15);
+            daily.Barcode = apple.Barcode;
+            daily.SearchCommand.Run();
+            AppHost.Until(() => daily.Inventorys.Count == 1 && daily.IsControlEnable, "the month");
+            var row = daily.Inventorys[0];
+            Assert.Equal((0.0, 10.0, 7.0, 5.0, 5.0), (row.Day4, row.Day5, row.Day12, row.Day20, row.Day31));
+            daily.Barcode = carrot.Barcode;
+            daily.SearchCommand.Run();
+            AppHost.Until(() => daily.Inventorys.Count == 1 && daily.Inventorys[0].Barcode == carrot.Barcode && daily.IsControlEnable, "the month");
+            Assert.Equal((0.0, 0.0), (daily.Inventorys[0].Day1, daily.Inventorys[0].Day31));
+
+            var book = (InventoryBookViewModel)Open(m => m.InventoryBookCommand).BindingContext;
+            book.Barcode = apple.Barcode;
+            book.DateFrom = new DateTime(2026, 10, 4);
+            book.DateTo = new DateTime(2026, 10, 13);
+            book.SearchCommand.Run();
+            AppHost.Until(() => book.Inventorys.Count == 10 && book.IsControlEnable, "the ledger");
+            var day = book.Inventorys.Single(r => r.InventoryDate == "2026-10-05");
+            Assert.Equal((0.0, 10.0), (day.AA, day.ZZ));
+            Assert.Equal(7.0, book.Inventorys.Single(r => r.InventoryDate == "2026-10-13").ZZ);
+        }
+
+        [Fact]
         public async Task ExportSharesTheListedStockAndNothingWhenEmpty()
         {
             var product = await AppHost.NewProductAsync();

@@ -527,8 +527,9 @@ AND IFNULL(B.Category, '') = CASE WHEN ?4 = '' THEN IFNULL(B.Category, '') ELSE 
 			// Builds one row per product with columns Day1 to Day31. Each column holds that day's
 			// closing stock for the month containing ?1, and ?1 may be any date in that month.
 			// Closing stock is worked back from the live Inventory total: EndQty = live total −
-			// sum of daily nets (ZZ rows) from that day to the latest day of the month + that
-			// day's own net. Example: live total 50, net +5 on the 10th and −3 on the 20th gives
+			// sum of daily nets (ZZ rows) after the month − sum of daily nets from that day to the
+			// month's last day + that day's own net. Example: live total 50, no movement after the
+			// month, net +5 on the 10th and −3 on the 20th gives
 			// 50 − (−3) + (−3) = 50 on the 20th, 50 − (−3) = 53 on the 15th, and 50 − 2 = 48 on
 			// the 9th. Products come from movement rows since the first of the month, or from a
 			// nonzero live total. Day columns past the month's end stay 0.
@@ -618,6 +619,7 @@ FROM (
 	A.ProductID,
 	--일자별 기말 재고 = 실시간재고 - 누적값(해당일자 ~ Today) + 일자별 기말재고 
 	IFNULL(C.InventoryQty, 0) 
+	- IFNULL((SELECT SUM(D.InventoryQty) FROM InventoryDaily D WHERE D.InventoryType = 'ZZ' AND D.ProductID = A.ProductID AND D.InventoryDate > DATE(?1, 'START OF MONTH', '+1 MONTHS', '-1 DAY')), 0) --after the month
 	- IFNULL(SUM(B.InventoryQty) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW), 0) --누적값
 	+ CASE WHEN B.InventoryQty IS NULL THEN 0 ELSE B.InventoryQty END AS EndQty
 	FROM T1 A LEFT OUTER JOIN T2 B ON (A.InventoryDate = B.InventoryDate AND A.ProductID = B.ProductID)
@@ -647,7 +649,8 @@ GROUP BY A.ProductID;
 			// Ledger per product and day from ?1 to ?2. AA is the opening stock, IB to SA are the
 			// day's movements, and ZZ is the closing stock. The date list starts one day before
 			// ?1, so the LAG for ?1 has a prior closing to read; the outer WHERE then drops that
-			// extra day. Closing stock is first worked back as in the daily report, then
+			// extra day. Closing stock is first worked back as in the daily report, with the nets
+			// after ?2 taken off the live total, then
 			// recomputed as AA + IB + OR + SA − IR − OB. For example, opening 20, IB 10 and OB 4
 			// give 26. ?1 and ?2 are compared as text with date() output, so both need the
 			// YYYY-MM-DD form.
@@ -742,6 +745,7 @@ FROM (
 			IFNULL(B.SA, 0) 	AS 'SA',
 			--일자별 기말 재고 = 실시간재고 - 누적값(해당일자 ~ Today) + 일자별 기말재고
 			IFNULL(C.InventoryQty, 0) 
+			- IFNULL((SELECT SUM(D.InventoryQty) FROM InventoryDaily D WHERE D.InventoryType = 'ZZ' AND D.ProductID = A.ProductID AND D.InventoryDate > ?2), 0) --after ?2
 			- IFNULL(SUM(B.ZZ) OVER(PARTITION BY A.ProductID ORDER BY A.InventoryDate DESC ROWS BETWEEN UNBOUNDED PRECEDING AND CURRENT ROW), 0) --누적값
 			+ CASE WHEN B.ZZ IS NULL THEN 0 ELSE B.ZZ END AS 'ZZ'
 		FROM T1 A LEFT OUTER JOIN T2 B ON (A.InventoryDate = B.InventoryDate AND A.ProductID = B.ProductID)
