@@ -41,14 +41,14 @@ namespace VisionInventory.Tests
         }
 
         /// <summary>
-        /// InventoryDB creates its indexes and triggers without awaiting them; a person takes
-        /// longer to reach the first order line than that does.
+        /// The first start creates the database: once InventoryDB.Instance is awaited, its indexes
+        /// and triggers stand, so the first order line already moves stock.
         /// </summary>
         static void WaitForDatabase()
         {
             InventoryDB.Instance.GetAwaiter().GetResult();
             using var connection = new SQLite.SQLiteConnection(Constants.DatabasePath);
-            Until(() => connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type IN ('trigger', 'index') AND sql IS NOT NULL") >= 15, "the database's indexes and triggers");
+            Assert.True(connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type IN ('trigger', 'index') AND sql IS NOT NULL") >= 15, "the database's indexes and triggers");
         }
 
         public static INavigation Navigation => Application.Current.MainPage.Navigation;

@@ -20,9 +20,9 @@ namespace VisionInventory.Tests
         /// <summary>
         /// Opens the order's lines page from the main screen, as a tap on the order does.
         /// </summary>
-        internal static async Task<(OrderLinePage Page, OrderLineViewModel Vm, OrderModel Order)> OpenAsync(string orderType)
+        internal static async Task<(OrderLinePage Page, OrderLineViewModel Vm, OrderModel Order)> OpenAsync(string orderType, int partnerID = 0)
         {
-            var order = await AppHost.NewOrderAsync(orderType);
+            var order = await AppHost.NewOrderAsync(orderType, partnerID);
             AppHost.Start();
             var main = (MainAppViewModel)AppHost.TopPage.BindingContext;
             (orderType == "SA" ? main.StockAdjustCommand : orderType.StartsWith("I") ? main.InboundCommand : main.OutboundCommand).Run();
@@ -196,6 +196,12 @@ namespace VisionInventory.Tests
 
             AppHost.Until(() => vm.OrderLines.Count == 2, "the imported lines");
             Assert.Equal((3, 2), (await StockAsync(first), await StockAsync(second)));
+
+            // A sheet of barcode and name alone imports its lines with no quantity.
+            var third = await AppHost.NewProductAsync();
+            WriteSheet(file, new[] { "Barcode", "Name" }, new object[] { third.Barcode, "w" });
+            AppHost.Import(vm.ImportToExcelCommand, file, "[alert] Import Product: Insert Count : 1\nReject Count : 0");
+            AppHost.Until(() => vm.OrderLines.Count == 3, "the line from two columns");
         }
 
         internal static void WriteSheet(string path, params object[][] rows)
@@ -221,14 +227,16 @@ namespace VisionInventory.Tests
         public async Task ExportSharesTheLinesAndNothingWhenEmpty()
         {
             var product = await AppHost.NewProductAsync();
-            var (page, vm, _) = await OpenAsync("IB");
+            var partner = new PartnerModel { PartnerType = "S", PartnerName = "North/South" };
+            await (await InventoryDB.Instance).InsertAsync(partner);
+            var (page, vm, _) = await OpenAsync("IB", partner.ID);
             AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable, expectFile: false);
 
             Type(page, product.Barcode);
             AppHost.Until(() => vm.OrderLines.Count == 1 && vm.IsControlEnable, "the line");
             using var workbook = AppHost.Export(vm.ExportToExcelCommand, () => vm.IsControlEnable);
 
-            Assert.StartsWith(FileSystem.CacheDirectory, Share.LastRequest.File.FullPath);
+            Assert.Equal(FileSystem.CacheDirectory, Path.GetDirectoryName(Share.LastRequest.File.FullPath));
             Assert.Equal(product.Barcode, workbook.GetSheetAt(0).GetRow(1).GetCell(0).StringCellValue);
         }
 

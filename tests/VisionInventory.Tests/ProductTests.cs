@@ -136,6 +136,12 @@ namespace VisionInventory.Tests
             var db = await InventoryDB.Instance;
             Assert.Equal("Renamed", (await db.GetProduct4BarcodeAsync(known.Barcode)).ProductName);
             Assert.Equal(("Imported", 4.0), ((await db.GetProduct4BarcodeAsync(fresh)).ProductName, (await db.GetProduct4BarcodeAsync(fresh)).Price));
+
+            // A sheet of barcode and name alone makes products in use.
+            var plain = AppHost.NewBarcode();
+            OrderLineTests.WriteSheet(file, new[] { "Barcode", "Name" }, new object[] { plain, "Plain" });
+            AppHost.Import(vm.ImportToExcelCommand, file, "[alert] Import Product: Insert Count : 1\nUpdate Count : 0");
+            Assert.Equal("Plain", (await db.GetProduct4BarcodeAsync(plain)).ProductName);
         }
 
         [Fact]

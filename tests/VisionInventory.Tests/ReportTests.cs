@@ -53,6 +53,10 @@ namespace VisionInventory.Tests
 
             CameraSource.Running.Capture(new Android.Gms.Vision.Barcodes.Barcode { RawValue = large.Barcode, Format = Android.Gms.Vision.Barcodes.BarcodeFormat.Code128, BoundingBox = new Android.Graphics.Rect(10, 10, 50, 50) });
             Assert.Equal(large.Barcode, vm.Barcode);
+            Assert.Empty(vm.Inventorys);
+            // Clearing the name box leaves the scanned barcode filtering.
+            page.Find<ExtendedEntry>(e => e.Placeholder == "Product Name").Text = "";
+            Assert.Equal(large.Barcode, vm.Inventorys.Single().Barcode);
         }
 
         [Fact]
@@ -62,7 +66,8 @@ namespace VisionInventory.Tests
             await MoveAsync(product, "IB", "2026-02-01", 48);
             await MoveAsync(product, "IB", "2026-03-10", 5);
             await MoveAsync(product, "OB", "2026-03-20", 3);
-            var vm = (InventoryDailyViewModel)Open(m => m.InventoryDailyCommand).BindingContext;
+            var page = Open(m => m.InventoryDailyCommand);
+            var vm = (InventoryDailyViewModel)page.BindingContext;
 
             vm.InventoryDate = new DateTime(2026, 3, 15);
             vm.Barcode = product.Barcode;
@@ -71,6 +76,13 @@ namespace VisionInventory.Tests
             AppHost.Until(() => vm.Inventorys.Count == 1 && vm.IsControlEnable, "the month");
             var row = vm.Inventorys[0];
             Assert.Equal((48.0, 53.0, 53.0, 50.0, 50.0), (row.Day9, row.Day10, row.Day15, row.Day20, row.Day31));
+
+            // A name that matches nothing still filters after the location box is cleared.
+            var boxes = page.Descendants().OfType<ExtendedEntry>().ToList();
+            boxes[0].Text = "zz";
+            boxes[1].Text = "A1";
+            boxes[1].Text = "";
+            Assert.Empty(vm.Inventorys);
         }
 
         [Fact]

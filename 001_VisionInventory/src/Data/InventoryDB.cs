@@ -23,7 +23,7 @@ namespace VisionInventory.Data
 			await Database.CreateTableAsync<OrderLineModel>();
 			await Database.CreateTableAsync<InventoryDailyModel>();
 			await Database.CreateTableAsync<InventoryModel>();
-			instance.Init();
+			await instance.Init();
 
 			return instance;
 		});
@@ -803,22 +803,22 @@ WHERE A.InventoryDate BETWEEN ?1 AND ?2
 		/// Triggers are created only if absent. A changed trigger body therefore does not replace
 		/// one already stored in the database.
 		/// </summary>
-		private void Init()
+		private async Task Init()
 		{
 			string sql = string.Empty;
 
 			
-			Database.CreateIndexAsync("Order", new string[] { "OrderDate", "OrderType" }, false);
-			Database.CreateIndexAsync("Order", new string[] { "ConfirmDate", "OrderType" }, false);
-			Database.CreateIndexAsync("OrderLine", new string[] { "OrderID", "ProductID" }, false);
-			Database.CreateIndexAsync("OrderLine", new string[] { "OrderID", "ID" }, false);
-			Database.CreateIndexAsync("Product", new string[] { "ProductName" }, false);
-			Database.CreateIndexAsync("Product", new string[] { "Location" }, false);
-			Database.CreateIndexAsync("Product", new string[] { "Category" }, false);
-			Database.CreateIndexAsync("Partner", new string[] { "PartnerName" }, false);
+			await Database.CreateIndexAsync("Order", new string[] { "OrderDate", "OrderType" }, false);
+			await Database.CreateIndexAsync("Order", new string[] { "ConfirmDate", "OrderType" }, false);
+			await Database.CreateIndexAsync("OrderLine", new string[] { "OrderID", "ProductID" }, false);
+			await Database.CreateIndexAsync("OrderLine", new string[] { "OrderID", "ID" }, false);
+			await Database.CreateIndexAsync("Product", new string[] { "ProductName" }, false);
+			await Database.CreateIndexAsync("Product", new string[] { "Location" }, false);
+			await Database.CreateIndexAsync("Product", new string[] { "Category" }, false);
+			await Database.CreateIndexAsync("Partner", new string[] { "PartnerName" }, false);
 			// Unique, so there is one InventoryDaily row per day, product and type; every trigger
 			// upsert depends on this.
-			Database.CreateIndexAsync("InventoryDaily", new string[] { "InventoryDate", "ProductID", "InventoryType" }, true);
+			await Database.CreateIndexAsync("InventoryDaily", new string[] { "InventoryDate", "ProductID", "InventoryType" }, true);
 
 			
 			// Posts a new line's ConfirmQty as a movement keyed by the order's ConfirmDate,
@@ -854,7 +854,7 @@ WHERE A.InventoryDate BETWEEN ?1 AND ?2
 		END;
 					";
 
-			Database.ExecuteAsync(sql);
+			await Database.ExecuteAsync(sql);
 					
 
 			// Posts only the change in ConfirmQty, so zeroing a line's ConfirmQty takes its whole
@@ -889,7 +889,7 @@ WHERE A.InventoryDate BETWEEN ?1 AND ?2
 		END;
 					";
 
-			Database.ExecuteAsync(sql);
+			await Database.ExecuteAsync(sql);
 
 
 			// Fires only for movement types, so the ZZ rows it writes do not fire it again. ZZ is
@@ -930,7 +930,7 @@ WHERE A.InventoryDate BETWEEN ?1 AND ?2
 						DO UPDATE SET InventoryQty = InventoryQty + excluded.InventoryQty;
 		END;
 					";
-			Database.ExecuteAsync(sql);
+			await Database.ExecuteAsync(sql);
 
 			// Runs when an upsert from the order-line triggers lands on an existing movement row.
 			// ZZ is recomputed in full as in the insert trigger, while Inventory gets only the
@@ -971,7 +971,7 @@ WHERE A.InventoryDate BETWEEN ?1 AND ?2
 		END;
 
 					";
-			Database.ExecuteAsync(sql);
+			await Database.ExecuteAsync(sql);
 		}
 
 		public async Task BackupAsync(string path)

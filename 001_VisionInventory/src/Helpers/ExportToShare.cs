@@ -80,8 +80,8 @@ namespace VisionInventory.Helpers
                     // that use dots or dashes pass through unchanged.
                     date = date.Replace("/", "_");
                     // The path is assigned before the sheet is built and written. If a later step
-                    // throws, the catch still returns this path, so a non-empty result does not
-                    // prove the file exists. Exporting twice on the same day reuses the same name.
+                    // throws, the catch empties it again, so callers share no missing or partial
+                    // file. Exporting twice on the same day reuses the same name.
                     path = Path.Combine(FileSystem.CacheDirectory, "Product List" + "_" + date + ".xlsx");
 
                     ISheet excelSheet = workbook.CreateSheet("Product List");
@@ -159,7 +159,8 @@ namespace VisionInventory.Helpers
                 catch (Exception error)
                 {
                     // Any failure while building or writing is logged and shown to the user, not
-                    // rethrown, so callers never see an exception from here.
+                    // rethrown, so callers never see an exception from here, only an empty path.
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }
@@ -235,6 +236,7 @@ namespace VisionInventory.Helpers
                 }
                 catch (Exception error)
                 {
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }
@@ -343,6 +345,7 @@ namespace VisionInventory.Helpers
                 }
                 catch (Exception error)
                 {
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }
@@ -545,6 +548,7 @@ namespace VisionInventory.Helpers
                 }
                 catch (Exception error)
                 {
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }
@@ -633,6 +637,7 @@ namespace VisionInventory.Helpers
                 }
                 catch (Exception error)
                 {
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }
@@ -661,9 +666,9 @@ namespace VisionInventory.Helpers
                 {
                     string date = DateTime.Now.ToShortDateString();
                     date = date.Replace("/", "_");
-                    // The file name is built from order fields. A '/' or other path character in
-                    // the date or partner name would change the folder or make File.Create fail.
-                    path = Path.Combine(FileSystem.CacheDirectory, $"{order.OrderTypeName}_{order.OrderDate}_{order.PartnerName}" + "_" + date + ".xlsx");
+                    // The file name is built from order fields. A '/' in the partner name is
+                    // swapped for '_' like the date's, so it cannot act as a folder separator.
+                    path = Path.Combine(FileSystem.CacheDirectory, $"{order.OrderTypeName}_{order.OrderDate}_{order.PartnerName?.Replace("/", "_")}" + "_" + date + ".xlsx");
 
                     // The sheet name comes from the order ID, type name and date, and must stay
                     // within the 31-character sheet-name limit and avoid forbidden characters.
@@ -721,6 +726,7 @@ namespace VisionInventory.Helpers
                 }
                 catch (Exception error)
                 {
+                    path = string.Empty;
                     Console.WriteLine("ERROR: " + error.Message);
                     await Application.Current.MainPage.DisplayAlert("Err", error.Message, "OK");
                 }

@@ -106,7 +106,7 @@ namespace VisionInventory.ViewModels
                     {
                         Title = new TranslateExtension { Text = AppResources.Inventory4RP }.Text,
                         File = new ShareFile(resultFile)
-                    }).ConfigureAwait(false);
+                    });
                 }
                 catch (Exception ex)
                 {

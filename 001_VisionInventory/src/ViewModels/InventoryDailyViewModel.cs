@@ -109,14 +109,11 @@ namespace VisionInventory.ViewModels
                         TranslateExtension content = new TranslateExtension();
                         content.Text = AppResources.Inventory4Daily;
 
-                        // ConfigureAwait(false) lets the rest of this method run off the UI
-                        // thread. The property updates and the ChangeCanExecute call after this
-                        // point therefore may not run on the main thread.
                         await Xamarin.Essentials.Share.RequestAsync(new ShareFileRequest
                         {
                             Title = content.Text,
                             File = new ShareFile(savedFile)
-                        }).ConfigureAwait(false);
+                        });
                     }
                     catch (System.Exception e)
                     {
@@ -158,9 +155,9 @@ namespace VisionInventory.ViewModels
         }
         private void SearchBarTextChanged(TextChangedEventArgs e)
         {
-            // When the edited box is cleared, show the whole cached list. This ignores the other
-            // boxes, which may still hold text.
-            if (string.IsNullOrEmpty(e.NewTextValue))
+            // When every box is empty, show the whole cached list; a box that still holds text
+            // keeps filtering below.
+            if (string.IsNullOrEmpty(Barcode + ProductName + Location + Category))
             {
                 Inventorys.Clear();
                 Inventorys.AddRange(_innerList);

@@ -94,13 +94,11 @@ namespace VisionInventory.ViewModels
                         TranslateExtension content = new TranslateExtension();
                         content.Text = AppResources.Inventory4RealTime;
 
-                        // After ConfigureAwait(false), the final state updates may run off the UI
-                        // thread.
                         await Xamarin.Essentials.Share.RequestAsync(new ShareFileRequest
                         {
                             Title = content.Text,
                             File = new ShareFile(savedFile)
-                        }).ConfigureAwait(false);
+                        });
                     }
                     catch (System.Exception e)
                     {
@@ -139,9 +137,8 @@ namespace VisionInventory.ViewModels
         }
         private void SearchBarTextChanged(TextChangedEventArgs e)
         {
-            // An emptied box brings back the full cached list even if other boxes still hold
-            // filter text.
-            if (string.IsNullOrEmpty(e.NewTextValue))
+            // Emptying the last box that held text brings back the full cached list.
+            if (string.IsNullOrEmpty(Barcode + ProductName + Location + Category))
             {
                 Inventorys.Clear();
                 Inventorys.AddRange(_inventoryInnerList);

@@ -116,20 +116,28 @@ namespace VisionInventory.ViewModels
         }
 
         /// <summary>
-        /// Loads the order's lines without blocking the caller. The item count and title come from
-        /// the loaded list, and the visible list is replaced wholesale.
+        /// Loads the order's lines without blocking the caller, changing the bound list on the
+        /// main thread. The item count and title come from the loaded list, and the visible list
+        /// is replaced wholesale.
         /// </summary>
         private void Search(int orderID)
         {
-            Task.Factory.StartNew(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                List<OrderLineDto> list = await (await InventoryDB.Instance).GetOrderLineAsync(orderID);
-                SelectedOrder.ItemCount = list.Count;
-                this.Title = SelectedOrder.DisplayName;
+                try
+                {
+                    List<OrderLineDto> list = await (await InventoryDB.Instance).GetOrderLineAsync(orderID);
+                    SelectedOrder.ItemCount = list.Count;
+                    this.Title = SelectedOrder.DisplayName;
 
-                // Clear first so a reload never shows lines twice.
-                OrderLines.Clear();
-                OrderLines.AddRange(list, NotifyCollectionChangedAction.Add);
+                    // Clear first so a reload never shows lines twice.
+                    OrderLines.Clear();
+                    OrderLines.AddRange(list, NotifyCollectionChangedAction.Add);
+                }
+                catch (Exception ex)
+                {
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
         /// <summary>
@@ -160,7 +168,7 @@ namespace VisionInventory.ViewModels
                         {
                             Title = SelectedOrder.OrderTypeName + " List",
                             File = new ShareFile(FilePath)
-                        }).ConfigureAwait(false);
+                        });
                     }
                     catch (Exception ex)
                     {
@@ -240,8 +248,8 @@ namespace VisionInventory.ViewModels
                         };
 
                         DataSet dataSet = reader.AsDataSet(conf);
-                        Console.WriteLine(dataSet.Tables[0].Columns.Count);
                         if (dataSet.Tables.Count == 0) return;
+                        Console.WriteLine(dataSet.Tables[0].Columns.Count);
 
                         List<OrderLineDto> lstClient = new List<OrderLineDto>();
 
@@ -259,14 +267,14 @@ namespace VisionInventory.ViewModels
                                         // kept. Later rows for the same barcode are skipped.
                                         if (!lstClient.Exists(x => x.Barcode == row[0].ToString().Trim()))
                                         {
-                                            // If the third cell does not parse as an integer, the
-                                            // quantity stays 0.
+                                            // If the third cell is missing or does not parse as an
+                                            // integer, the quantity stays 0.
                                             int confirmQty = 0;
-                                            Int32.TryParse(row[2].ToString(), out confirmQty);
+                                            Int32.TryParse(dataSet.Tables[0].Columns.Count > 2 ? row[2].ToString() : "", out confirmQty);
                                             lstClient.Add(
                                                 new OrderLineDto
                                                 {
-                                                    Barcode = row[0].ToString(),
+                                                    Barcode = row[0].ToString().Trim(),
                                                     ConfirmQty = confirmQty
                                                 });
                                         }
@@ -339,6 +347,7 @@ namespace VisionInventory.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -443,12 +452,21 @@ namespace VisionInventory.ViewModels
                 if (await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Delete", $"{result.Count()}, {translate.Text}", "OK", "CANCEL"))
                 {
                     var db = await InventoryDB.Instance;
-                    Console.WriteLine(db.DeleteLineItemAsync(result));
-                    OrderLines.RemoveRange(result, NotifyCollectionChangedAction.Reset);
-                    // The item count drops by the number removed. For example, 12 lines with 3
-                    // deleted gives 9.
-                    SelectedOrder.ItemCount -= result.Count;
-                    this.Title = SelectedOrder.DisplayName;
+                    // The delete returns -1 when its transaction failed; the lines then stay.
+                    var deleteResult = db.DeleteLineItemAsync(result);
+                    Console.WriteLine(deleteResult);
+                    if (deleteResult < 0)
+                    {
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", "Delete Error", "OK");
+                    }
+                    else
+                    {
+                        OrderLines.RemoveRange(result, NotifyCollectionChangedAction.Reset);
+                        // The item count drops by the number removed. For example, 12 lines with 3
+                        // deleted gives 9.
+                        SelectedOrder.ItemCount -= result.Count;
+                        this.Title = SelectedOrder.DisplayName;
+                    }
                 }
             }
             IsControlEnable = true;

@@ -104,14 +104,21 @@ namespace VisionInventory.ViewModels
                 Radio2IsVisible = false;
             }
             
-            Task.Run(async () => {
-                // Runs on a worker thread and is not awaited, so Init returns before the list is
-                // filled; the search filter reads partnerInnerList and sees the list from before
-                // the load until the load finishes.
-                partnerInnerList = await (await InventoryDB.Instance).GetPartnerListAsync(searchType);
-                var partnerInnerList2 = partnerInnerList.OrderBy(p => p.ID);
-                partnerList.Clear();
-                partnerList.AddRange(partnerInnerList2);
+            Device.BeginInvokeOnMainThread(async () => {
+                // Fills the bound list on the main thread and is not awaited, so Init returns
+                // before the list is filled; the search filter reads partnerInnerList and sees the
+                // list from before the load until the load finishes.
+                try
+                {
+                    partnerInnerList = await (await InventoryDB.Instance).GetPartnerListAsync(searchType);
+                    var partnerInnerList2 = partnerInnerList.OrderBy(p => p.ID);
+                    partnerList.Clear();
+                    partnerList.AddRange(partnerInnerList2);
+                }
+                catch (Exception ex)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 

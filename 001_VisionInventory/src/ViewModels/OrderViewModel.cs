@@ -251,13 +251,16 @@ namespace VisionInventory.ViewModels
             if (resultChecked != null && resultChecked.Count() > 0)
             {
                 var confirm = new TranslateExtension() { Text = AppResources.DeleteConfirm };
-                if (await Application.Current.MainPage.DisplayAlert(nameof(AppResources.Delete), $"{resultChecked.Count()}, {confirm.Text}", "OK", "CANCEL"))
+                if (await Application.Current.MainPage.DisplayAlert(AppResources.Delete, $"{resultChecked.Count()}, {confirm.Text}", "OK", "CANCEL"))
                 {
-                    // DeleteOrderAsync is not awaited, so the rows leave the list before the
-                    // database delete has finished, and the printed value is the task.
+                    // DeleteOrderAsync runs its transaction before it returns the count, or -1
+                    // when it failed; the rows leave the list only after a delete that worked.
                     var deleteResult = (await InventoryDB.Instance).DeleteOrderAsync(resultChecked);
                     Console.WriteLine(deleteResult);
-                    Orders.RemoveRange(resultChecked, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
+                    if (deleteResult < 0)
+                        await Application.Current.MainPage.DisplayAlert("Error", "Delete Error", "OK");
+                    else
+                        Orders.RemoveRange(resultChecked, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
                 }
             }
             IsControlEnable = true;
@@ -326,16 +329,23 @@ namespace VisionInventory.ViewModels
                 Radio2IsVisible = false;
                 Radio3IsVisible = false;
             }
-            // The first load runs on a worker thread so the caller is not blocked. Orders is
-            // changed from that thread.
-            Task.Run(async () =>
+            // The first load is not awaited, so the caller is not blocked. Orders is changed on
+            // the main thread.
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                var list = new List<OrderDto>();
-                // Dates are passed as yyyy-MM-dd strings, so the range is compared by day and the
-                // time of day is ignored.
-                list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
-                Orders.Clear();
-                Orders.AddRange(list, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
+                try
+                {
+                    var list = new List<OrderDto>();
+                    // Dates are passed as yyyy-MM-dd strings, so the range is compared by day and
+                    // the time of day is ignored.
+                    list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
+                    Orders.Clear();
+                    Orders.AddRange(list, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
+                }
+                catch (Exception ex)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
         public async Task Search()

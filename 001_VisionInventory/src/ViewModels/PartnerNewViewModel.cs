@@ -152,9 +152,9 @@ namespace VisionInventory.ViewModels
             (SaveCommand as Command).ChangeCanExecute();
 
             var translate = new TranslateExtension();
-            // The name is the only required field; a name of only spaces passes this check and is
-            // stored empty after Trim.
-            if (string.IsNullOrEmpty(SelectedPartner.PartnerName))
+            // The name is the only required field; a name of only spaces is refused too, as it
+            // would be stored empty after Trim.
+            if (string.IsNullOrWhiteSpace(SelectedPartner.PartnerName))
             {
                 translate.Text = VisionInventory.Resx.AppResources.PleaseInputname;
                 await DisplaySnackBarAdvanced(obj, translate.Text);

@@ -92,14 +92,12 @@ namespace VisionInventory.ViewModels
             {
                 try
                 {
-                    // ConfigureAwait(false) means the state resets below may run off the UI thread
-                    // once the share sheet closes.
                     await Share.RequestAsync(new ShareFileRequest
                     {
                         Title = "Partner List",
                         File = new ShareFile(fileName),
 
-                    }).ConfigureAwait(false);
+                    });
                 }
                 catch (Exception e)
                 {
@@ -200,8 +198,6 @@ namespace VisionInventory.ViewModels
                     };
                     DataSet ds = reader.AsDataSet(openConfig);
                     
-                    System.Console.WriteLine(ds.Tables[0].Columns.Count);
-
                     //default
                     if (ds.Tables.Count == 0)
                     {
@@ -209,6 +205,7 @@ namespace VisionInventory.ViewModels
                         // reset after the try block is skipped.
                         return;
                     }
+                    System.Console.WriteLine(ds.Tables[0].Columns.Count);
 
              
                     List<PartnerModel> lstItem = new List<PartnerModel>();
@@ -234,18 +231,18 @@ namespace VisionInventory.ViewModels
                                     continue;
                                 }
                                 // Columns 2 to 5 are read by position after the column-count
-                                // check, which only guarantees two columns; every row must carry
-                                // at least six columns or the indexer throws and the catch below
-                                // reports it.
+                                // check, which only guarantees two columns; a column the sheet
+                                // lacks reads as empty, and its in-use flag as "Y".
+                                var columns = ds.Tables[0].Columns.Count;
                                 lstItem.Add(
                                   new PartnerModel()
                                   {
                                       PartnerType = row[0].ToString().Trim(),
                                       PartnerName = row[1].ToString().Trim(),
-                                      Phone = row[2].ToString(),
-                                      Email = row[3].ToString(),
-                                      IsUsed = row[4].ToString(),
-                                      Comment=row[5].ToString()
+                                      Phone = columns > 2 ? row[2].ToString() : "",
+                                      Email = columns > 3 ? row[3].ToString() : "",
+                                      IsUsed = columns > 4 ? row[4].ToString() : "Y",
+                                      Comment = columns > 5 ? row[5].ToString() : ""
 
                                   });
                             }
@@ -340,7 +337,11 @@ namespace VisionInventory.ViewModels
                 System.Console.WriteLine("ok");
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Import Partner", string.Format("Insert Count : {0}\nUpdate Count : {1}", insert, update), "OK");
             }
-            catch (Exception ex) { System.Console.WriteLine(ex.Message); }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine(ex.Message);
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+            }
         }
 
         void SearchBarTextChanged(TextChangedEventArgs e)

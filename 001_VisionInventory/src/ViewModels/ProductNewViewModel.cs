@@ -239,13 +239,13 @@ namespace VisionInventory.ViewModels
             (this.EditCommand as Command).ChangeCanExecute();
             try
             {
-                // Name and barcode are checked for null or empty only, so whitespace passes here
-                // and is trimmed to an empty string on save. Only the first missing field is
-                // named, with the name checked first.
-                if (string.IsNullOrEmpty(this.SelectedProduct.ProductName) ||
-                    string.IsNullOrEmpty(this.SelectedProduct.Barcode))
+                // Name and barcode must hold more than whitespace, which would be trimmed to an
+                // empty string on save. Only the first missing field is named, with the name
+                // checked first.
+                if (string.IsNullOrWhiteSpace(this.SelectedProduct.ProductName) ||
+                    string.IsNullOrWhiteSpace(this.SelectedProduct.Barcode))
                 {
-                    string item = string.IsNullOrEmpty(this.SelectedProduct.ProductName) ? new TranslateExtension { Text = AppResources.ProductName }.Text : new TranslateExtension { Text = AppResources.Barcode }.Text;
+                    string item = string.IsNullOrWhiteSpace(this.SelectedProduct.ProductName) ? new TranslateExtension { Text = AppResources.ProductName }.Text : new TranslateExtension { Text = AppResources.Barcode }.Text;
                     await DisplaySnackBarAdvanced(obj , $"{new TranslateExtension { Text = AppResources.PleaseInput }.Text} : {item}",3000);
                     return;
                 }
@@ -258,9 +258,9 @@ namespace VisionInventory.ViewModels
                 if (this.SelectedProduct.ID == 0)
                 {
                     // The duplicate check runs only for new products, so an edit may change the
-                    // barcode to one already in use. It looks up the untrimmed barcode while the
-                    // trimmed one is stored, so "123 " and "123" are compared as different values.
-                    if (await db.GetProduct4BarcodeAsync(this.SelectedProduct.Barcode) != null)
+                    // barcode to one already in use. It looks up the trimmed barcode, the one that
+                    // is stored, so "123 " and "123" are the same barcode.
+                    if (await db.GetProduct4BarcodeAsync(this.SelectedProduct.Barcode.Trim()) != null)
                     {
                         await DisplaySnackBarAdvanced(obj, $"{ this.SelectedProduct.Barcode} {new TranslateExtension { Text = AppResources.BarcodeAlreadyRegistered }.Text}", 3000);
                         return;

@@ -80,9 +80,9 @@ namespace VisionInventory.ViewModels
             ImportToExcelCommand = new Command(async () => await ImportToExcel(), () => IsControlEnable);
             ExportToExcelCommand = new Command(async () => await ExportToExcel(), () => IsControlEnable);
 
-            // Runs the first load off the UI thread; the constructor does not wait for it, so the
-            // list starts empty.
-            Task.Run(async () => await Search());
+            // The constructor does not wait for the first load, so the list starts empty; the load
+            // fills the bound list on the main thread.
+            Device.BeginInvokeOnMainThread(async () => await Search());
         }
 
 
@@ -112,7 +112,7 @@ namespace VisionInventory.ViewModels
                     {
                         Title = "Product List",
                         File = new ShareFile(fileName)
-                    }).ConfigureAwait(false);
+                    });
                 }
                 catch (Exception ex)
                 {
@@ -203,18 +203,19 @@ namespace VisionInventory.ViewModels
                         };
 
                         var dataSet = reader.AsDataSet(configuration);
-                        System.Console.WriteLine(dataSet.Tables[0].Columns.Count);
                         if (dataSet.Tables.Count == 0)
                         {
                             return;
                         }
+                        System.Console.WriteLine(dataSet.Tables[0].Columns.Count);
 
                         var lst = new List<Models.ProductModel>();
 
-                        // A sheet needs at least two columns to be read, yet each row reads cells
-                        // 0 through 7 as barcode, name, location, category, cost, price, in-use
-                        // flag and comment.
-                        if (dataSet.Tables[0].Columns.Count >= 2)
+                        // A sheet needs at least two columns to be read. Each row reads cells 0
+                        // through 7 as barcode, name, location, category, cost, price, in-use flag
+                        // and comment; a column the sheet lacks reads as empty, its flag as "Y".
+                        var columns = dataSet.Tables[0].Columns.Count;
+                        if (columns >= 2)
                         {
                             foreach (System.Data.DataRow row in dataSet.Tables[0].Rows)
                             {
@@ -224,18 +225,18 @@ namespace VisionInventory.ViewModels
                                 {
                                     // A cost or price cell that does not parse is left at 0.
                                     double cost = 0, price = 0;
-                                    double.TryParse(row[4].ToString(), out cost);
-                                    double.TryParse(row[5].ToString(), out price);
+                                    double.TryParse(columns > 4 ? row[4].ToString() : "", out cost);
+                                    double.TryParse(columns > 5 ? row[5].ToString() : "", out price);
                                     lst.Add(new Models.ProductModel()
                                     {
-                                        Barcode = row[0].ToString(),
+                                        Barcode = row[0].ToString().Trim(),
                                         ProductName = row[1].ToString(),
-                                        Location = row[2].ToString(),
-                                        Category = row[3].ToString(),
+                                        Location = columns > 2 ? row[2].ToString() : "",
+                                        Category = columns > 3 ? row[3].ToString() : "",
                                         Cost = cost,
                                         Price = price,
-                                        IsUsed = row[6].ToString(),
-                                        Comment = row[7].ToString()
+                                        IsUsed = columns > 6 ? row[6].ToString() : "Y",
+                                        Comment = columns > 7 ? row[7].ToString() : ""
                                     });
                                 }
                             }
@@ -325,7 +326,7 @@ namespace VisionInventory.ViewModels
             }
             catch (Exception ex)
             {
-
+                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -430,13 +431,15 @@ namespace VisionInventory.ViewModels
                 var products = await (await Data.InventoryDB.Instance).GetProductAsync(productID);
                 if (products != null && products.Count() > 0)
                 {
-                    // Inserted at the top even when already shown, so an edited product can appear
-                    // twice until the next reload.
+                    // Inserted at the top; an edited product leaves its old place first, so it
+                    // is shown once.
+                    Products.Remove(Products.FirstOrDefault(p => p.ID == productID));
                     Products.Insert(0, products[0]);
                     _collectionView.ScrollTo(0, position: ScrollToPosition.MakeVisible);
                     SelectedProduct = products[0];
-                    // Contains compares references, so a freshly loaded object is added again even
-                    // when an equal product is already in the list.
+                    // Contains compares references, so the earlier copy of an edited product is
+                    // taken out before the freshly loaded one is added.
+                    _productInnerList.RemoveAll(p => p.ID == productID);
                     if (!_productInnerList.Contains(products[0]))
                     {
                         _productInnerList.Add(products[0]);
