@@ -40,12 +40,14 @@ namespace VisionInventory.Droid
         {
             try
             {
-                // The beep asset is prepared once per renderer. Any failure is only logged, and
+                // The beep asset is prepared once per renderer; the player keeps its own hold on
+                // the file, so the descriptor is closed. Any failure is only logged, and
                 // _playerBeep then stays null when it is handed to the factory.
                 AssetFileDescriptor afd1 = Context.Assets.OpenFd("beep07.mp3");
 
                 _playerBeep = new MediaPlayer();
                 _playerBeep.SetDataSource(afd1.FileDescriptor, afd1.StartOffset, afd1.Length);
+                afd1.Close();
                 _playerBeep.Prepare();
             }
             catch (System.Exception ex)
@@ -58,12 +60,15 @@ namespace VisionInventory.Droid
         {
             base.OnElementChanged(e);
 
-            // Runs when the element is replaced or removed. Only the button handlers are detached
-            // here; the camera and detector are released in Dispose.
+            // Runs when the element is replaced or removed. The button handlers and the old
+            // element's toggle handler are detached here; the camera and detector are released in
+            // Dispose.
             if (e.OldElement != null || Element == null)
             {
                 buttonFlash.Click -= ButtonFlash_Click;
                 exitButton.Click -= ExitButton_Click;
+                if (e.OldElement != null)
+                    e.OldElement.OnToggleScanning -= Element_OnToggleScanning;
                 return;
             }
 
@@ -173,7 +178,7 @@ namespace VisionInventory.Droid
                 { Helpers.BarcodeFormat.Ean13,AndroidView.BarcodeFormat.Ean13 },
                 { Helpers.BarcodeFormat.Ean8,AndroidView.BarcodeFormat.Ean8 },
                 { Helpers.BarcodeFormat.Itf,AndroidView.BarcodeFormat.Itf },
-                { Helpers.BarcodeFormat.EveryOneD,AndroidView.BarcodeFormat.Itf }
+                { Helpers.BarcodeFormat.EveryOneD,AndroidView.BarcodeFormat.Codabar | AndroidView.BarcodeFormat.Code128 | AndroidView.BarcodeFormat.Code39 | AndroidView.BarcodeFormat.Code93 | AndroidView.BarcodeFormat.Ean13 | AndroidView.BarcodeFormat.Ean8 | AndroidView.BarcodeFormat.Itf | AndroidView.BarcodeFormat.UpcA | AndroidView.BarcodeFormat.UpcE }
             };
 
             foreach (var item in barcodeFormat)
@@ -260,6 +265,8 @@ namespace VisionInventory.Droid
 
                 detector?.Release();
                 detector?.Dispose();
+
+                _playerBeep?.Release();
             }
 
             base.Dispose(disposing);

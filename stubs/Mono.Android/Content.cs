@@ -101,6 +101,8 @@ namespace Android.Content.Res
         public long StartOffset => 0;
 
         public long Length { get; }
+
+        public void Close() { }
     }
 
     public class AssetManager : Java.Lang.Object

@@ -66,5 +66,7 @@ namespace Android.Media
             StartCount++;
             Console.WriteLine($"[media player] {System.IO.Path.GetFileName(source)}");
         }
+
+        public void Release() => source = null;
     }
 }

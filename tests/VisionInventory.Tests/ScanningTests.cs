@@ -78,6 +78,11 @@ namespace VisionInventory.Tests
                 CameraSource.Running.Capture(Seen(product.Barcode, BarcodeFormat.QrCode));
                 AppHost.Until(() => vm.OrderLines.Count == 1, "the QR code");
 
+                await SaveFormatsAsync(Helpers.BarcodeFormat.EveryOneD);
+                (page, vm) = await OpenLinesAsync();
+                CameraSource.Running.Capture(Seen(product.Barcode, BarcodeFormat.Code128));
+                AppHost.Until(() => vm.OrderLines.Count == 1, "a one-dimensional code");
+
                 await SaveFormatsAsync(Helpers.BarcodeFormat.AllFormats);
                 (page, vm) = await OpenLinesAsync();
                 CameraSource.Running.Capture(Seen(product.Barcode, BarcodeFormat.Code93));
