@@ -258,9 +258,13 @@ namespace VisionInventory.ViewModels
                     var deleteResult = (await InventoryDB.Instance).DeleteOrderAsync(resultChecked);
                     Console.WriteLine(deleteResult);
                     if (deleteResult < 0)
+                    {
                         await Application.Current.MainPage.DisplayAlert("Error", "Delete Error", "OK");
+                    }
                     else
+                    {
                         Orders.RemoveRange(resultChecked, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
+                    }
                 }
             }
             IsControlEnable = true;

@@ -213,7 +213,8 @@ namespace VisionInventory.ViewModels
                     // With UseHeaderRow the first sheet row becomes the column names, so data is
                     // expected from the second row and column order, not header text, decides
                     // which field each value fills.
-                    if (ds.Tables[0].Columns.Count >= 2)  //default sheet
+                    var columns = ds.Tables[0].Columns.Count;
+                    if (columns >= 2)  //default sheet
                     {
                         foreach (DataRow row in ds.Tables[0].Rows)
                         {
@@ -233,7 +234,6 @@ namespace VisionInventory.ViewModels
                                 // Columns 2 to 5 are read by position after the column-count
                                 // check, which only guarantees two columns; a column the sheet
                                 // lacks reads as empty, and its in-use flag as "Y".
-                                var columns = ds.Tables[0].Columns.Count;
                                 lstItem.Add(
                                   new PartnerModel()
                                   {
