@@ -4,7 +4,7 @@ namespace VisionInventory.Views
 {
     public partial class InventoryBookPage : ContentPage
     {
-        private sealed partial class d
+        private sealed partial class InventoryItemTemplate
         {
             /// <summary>
             /// Builds one list row as a 9-column grid, 670 units wide (60 + 120 + 7 × 70) and 33
@@ -15,156 +15,156 @@ namespace VisionInventory.Views
             {
                 // Date and location share column 0, on rows 0 and 1. NoWrap keeps the date on one
                 // line within the 16-unit row.
-                var label1 = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
-                label1.SetBinding(Label.TextProperty, new Binding("InventoryDateShort"));
-                var temp1 = new Grid
+                var dateLabel = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
+                dateLabel.SetBinding(Label.TextProperty, new Binding("InventoryDateShort"));
+                var dateCell = new Grid
                 {
                     Children =
                     {
-                        label1,
+                        dateLabel,
                     },
                 };
-                Grid.SetRow(temp1, 0);
-                Grid.SetColumn(temp1, 0);
+                Grid.SetRow(dateCell, 0);
+                Grid.SetColumn(dateCell, 0);
 
-                var label2 = new Label { HorizontalTextAlignment = TextAlignment.Center };
-                label2.SetBinding(Label.TextProperty, new Binding("Location"));
-                var temp2 = new Grid
+                var locationLabel = new Label { HorizontalTextAlignment = TextAlignment.Center };
+                locationLabel.SetBinding(Label.TextProperty, new Binding("Location"));
+                var locationCell = new Grid
                 {
                     Children =
                     {
-                        label2,
+                        locationLabel,
                     },
                 };
-                Grid.SetRow(temp2, 1);
-                Grid.SetColumn(temp2, 0);
+                Grid.SetRow(locationCell, 1);
+                Grid.SetColumn(locationCell, 0);
 
                 // Barcode and product name share column 1, on rows 0 and 1, the widest column at
                 // 120 units.
-                var label3 = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
-                label3.SetBinding(Label.TextProperty, new Binding("Barcode"));
-                var temp3 = new Grid
+                var barcodeLabel = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
+                barcodeLabel.SetBinding(Label.TextProperty, new Binding("Barcode"));
+                var barcodeCell = new Grid
                 {
                     Children =
                     {
-                        label3,
+                        barcodeLabel,
                     },
                 };
-                Grid.SetRow(temp3, 0);
-                Grid.SetColumn(temp3, 1);
+                Grid.SetRow(barcodeCell, 0);
+                Grid.SetColumn(barcodeCell, 1);
 
-                var label4 = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
-                label4.SetBinding(Label.TextProperty, new Binding("ProductName"));
-                var temp4 = new Grid
+                var productNameLabel = new Label { LineBreakMode = LineBreakMode.NoWrap, HorizontalTextAlignment = TextAlignment.Center };
+                productNameLabel.SetBinding(Label.TextProperty, new Binding("ProductName"));
+                var productNameCell = new Grid
                 {
                     Children =
                     {
-                        label4,
+                        productNameLabel,
                     },
                 };
-                Grid.SetRow(temp4, 1);
-                Grid.SetColumn(temp4, 1);
+                Grid.SetRow(productNameCell, 1);
+                Grid.SetColumn(productNameCell, 1);
 
                 // The seven quantity columns (2 to 8) use only row 0, leaving row 1 empty beneath
                 // them. End alignment lines up the digits at the right edge.
-                var label5 = new Label { HorizontalTextAlignment = TextAlignment.End };
+                var openingLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
                 // "#,###,0" groups thousands with the current culture's separator, and the final 0
                 // keeps zero as "0" instead of an empty string. For example, 1234567 shows as
                 // "1,234,567" and -1500 as "-1,500".
-                label5.SetBinding(Label.TextProperty, new Binding("AA", stringFormat: "{0:#,###,0}"));
-                var temp5 = new Grid
+                openingLabel.SetBinding(Label.TextProperty, new Binding("AA", stringFormat: "{0:#,###,0}"));
+                var openingCell = new Grid
                 {
                     Children =
                     {
-                        label5,
+                        openingLabel,
                     },
                 };
-                Grid.SetRow(temp5, 0);
-                Grid.SetColumn(temp5, 2);
+                Grid.SetRow(openingCell, 0);
+                Grid.SetColumn(openingCell, 2);
 
-                var label6 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label6.SetBinding(Label.TextProperty, new Binding("IB", stringFormat: "{0:#,###,0}"));
-                var temp6 = new Grid
+                var inboundLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                inboundLabel.SetBinding(Label.TextProperty, new Binding("IB", stringFormat: "{0:#,###,0}"));
+                var inboundCell = new Grid
                 {
                     Children =
                     {
-                        label6,
+                        inboundLabel,
                     },
                 };
-                Grid.SetRow(temp6, 0);
-                Grid.SetColumn(temp6, 3);
+                Grid.SetRow(inboundCell, 0);
+                Grid.SetColumn(inboundCell, 3);
 
-                var label7 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label7.SetBinding(Label.TextProperty, new Binding("IR", stringFormat: "{0:#,###,0}"));
-                var temp7 = new Grid
+                var inboundReturnLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                inboundReturnLabel.SetBinding(Label.TextProperty, new Binding("IR", stringFormat: "{0:#,###,0}"));
+                var inboundReturnCell = new Grid
                 {
                     Children =
                     {
-                        label7,
+                        inboundReturnLabel,
                     },
                 };
-                Grid.SetRow(temp7, 0);
-                Grid.SetColumn(temp7, 4);
+                Grid.SetRow(inboundReturnCell, 0);
+                Grid.SetColumn(inboundReturnCell, 4);
 
-                var label8 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label8.SetBinding(Label.TextProperty, new Binding("OB", stringFormat: "{0:#,###,0}"));
-                var temp8 = new Grid
+                var outboundLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                outboundLabel.SetBinding(Label.TextProperty, new Binding("OB", stringFormat: "{0:#,###,0}"));
+                var outboundCell = new Grid
                 {
                     Children =
                     {
-                        label8,
+                        outboundLabel,
                     },
                 };
-                Grid.SetRow(temp8, 0);
-                Grid.SetColumn(temp8, 5);
+                Grid.SetRow(outboundCell, 0);
+                Grid.SetColumn(outboundCell, 5);
 
-                var label9 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label9.SetBinding(Label.TextProperty, new Binding("OR", stringFormat: "{0:#,###,0}"));
-                var temp9 = new Grid
+                var outboundReturnLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                outboundReturnLabel.SetBinding(Label.TextProperty, new Binding("OR", stringFormat: "{0:#,###,0}"));
+                var outboundReturnCell = new Grid
                 {
                     Children =
                     {
-                        label9,
+                        outboundReturnLabel,
                     },
                 };
-                Grid.SetRow(temp9, 0);
-                Grid.SetColumn(temp9, 6);
+                Grid.SetRow(outboundReturnCell, 0);
+                Grid.SetColumn(outboundReturnCell, 6);
 
-                var label10 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label10.SetBinding(Label.TextProperty, new Binding("SA", stringFormat: "{0:#,###,0}"));
-                var temp10 = new Grid
+                var adjustLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                adjustLabel.SetBinding(Label.TextProperty, new Binding("SA", stringFormat: "{0:#,###,0}"));
+                var adjustCell = new Grid
                 {
                     Children =
                     {
-                        label10,
+                        adjustLabel,
                     },
                 };
-                Grid.SetRow(temp10, 0);
-                Grid.SetColumn(temp10, 7);
+                Grid.SetRow(adjustCell, 0);
+                Grid.SetColumn(adjustCell, 7);
 
-                var label11 = new Label { HorizontalTextAlignment = TextAlignment.End };
-                label11.SetBinding(Label.TextProperty, new Binding("ZZ", stringFormat: "{0:#,###,0}"));
-                var temp11 = new Grid
+                var closingLabel = new Label { HorizontalTextAlignment = TextAlignment.End };
+                closingLabel.SetBinding(Label.TextProperty, new Binding("ZZ", stringFormat: "{0:#,###,0}"));
+                var closingCell = new Grid
                 {
                     Children =
                     {
-                        label11,
+                        closingLabel,
                     },
                 };
-                Grid.SetRow(temp11, 0);
-                Grid.SetColumn(temp11, 8);
+                Grid.SetRow(closingCell, 0);
+                Grid.SetColumn(closingCell, 8);
                 
                 // Divider line under the row, drawn in the 1-unit third row.
-                var temp12 = new BoxView
+                var divider = new BoxView
                 {
                     Color = Color.DarkGray,
                     CornerRadius = 5
                 };
-                Grid.SetRow(temp12, 2);
+                Grid.SetRow(divider, 2);
                 // The span of 9 must equal the number of ColumnDefinitions below. If a column is
                 // added or removed, this span must change too, or the divider will not cover the
                 // full width.
-                Grid.SetColumnSpan(temp12, 9);
+                Grid.SetColumnSpan(divider, 9);
                 
                 // Zero margin, padding and spacing keep the column widths exact and let the
                 // divider sit directly under the text rows with no gap.
@@ -193,18 +193,18 @@ namespace VisionInventory.Views
                         new ColumnDefinition { Width = 70 },
                     },
                     Children = {
-                        temp1,
-                        temp2,
-                        temp3,
-                        temp4,
-                        temp5,
-                        temp6,
-                        temp7,
-                        temp8,
-                        temp9,
-                        temp10,
-                        temp11,
-                        temp12,
+                        dateCell,
+                        locationCell,
+                        barcodeCell,
+                        productNameCell,
+                        openingCell,
+                        inboundCell,
+                        inboundReturnCell,
+                        outboundCell,
+                        outboundReturnCell,
+                        adjustCell,
+                        closingCell,
+                        divider,
                     }
                 };
             }

@@ -275,9 +275,9 @@ namespace VisionInventory.Views
             HeaderGrid.Children.Add(CreateHeader(4, "IR", new Binding("InboundReturn"), false));
             HeaderGrid.Children.Add(CreateHeader(5, "OB", Translate("OB"), false));
             HeaderGrid.Children.Add(CreateHeader(6, "OR", new Binding("OutboundReturn"), false));
-            var salesHeader = CreateHeader(7, "SA", Translate("SA"), false);
-            salesHeader.LineBreakMode = LineBreakMode.WordWrap;
-            HeaderGrid.Children.Add(salesHeader);
+            var adjustHeader = CreateHeader(7, "SA", Translate("SA"), false);
+            adjustHeader.LineBreakMode = LineBreakMode.WordWrap;
+            HeaderGrid.Children.Add(adjustHeader);
             HeaderGrid.Children.Add(CreateHeader(8, "ZZ", Translate("ZZ"), false));
 
             var headerLine = new BoxView
@@ -294,7 +294,7 @@ namespace VisionInventory.Views
             {
                 Style = (Style)Application.Current.Resources["gridStyle"],
                 SelectionMode = SelectionMode.Single,
-                ItemTemplate = new DataTemplate(new d().LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new InventoryItemTemplate().LoadDataTemplate)
             };
             Grid.SetRow(inventoryList, 1);
             inventoryList.SetBinding(ItemsView.ItemsSourceProperty, "Inventorys");
