@@ -16,7 +16,7 @@ using VisionInventory.Helpers;
 using VisionInventory.Models;
 using VisionInventory.Views;
 using Xamarin.Forms.Platform.Android;
-using AndroidView = Android.Gms.Vision.Barcodes;
+using AndroidBarcodes = Android.Gms.Vision.Barcodes;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(CameraPreview), typeof(VisionInventory.Droid.CameraPreviewRenderer))]
 
@@ -160,25 +160,25 @@ namespace VisionInventory.Droid
         /// <summary>
         /// Items with no entry in the table are ignored.
         /// </summary>
-        public AndroidView.BarcodeFormat ConvertToAndroid(List<Helpers.BarcodeFormat> barcodeFormat)
+        public AndroidBarcodes.BarcodeFormat ConvertToAndroid(List<Helpers.BarcodeFormat> barcodeFormat)
         {
-            AndroidView.BarcodeFormat value = AndroidView.BarcodeFormat.AllFormats;
+            AndroidBarcodes.BarcodeFormat value = AndroidBarcodes.BarcodeFormat.AllFormats;
 
-            var barcodeDictionary = new Dictionary<Helpers.BarcodeFormat, AndroidView.BarcodeFormat>
+            var barcodeDictionary = new Dictionary<Helpers.BarcodeFormat, AndroidBarcodes.BarcodeFormat>
             {
-                { Helpers.BarcodeFormat.Codabar,AndroidView.BarcodeFormat.Codabar },
-                { Helpers.BarcodeFormat.Pdf417,AndroidView.BarcodeFormat.Pdf417 },
-                { Helpers.BarcodeFormat.QrCode,AndroidView.BarcodeFormat.QrCode },
-                { Helpers.BarcodeFormat.UpcA,AndroidView.BarcodeFormat.UpcA },
-                { Helpers.BarcodeFormat.UpcE,AndroidView.BarcodeFormat.UpcE },
-                { Helpers.BarcodeFormat.DataMatrix,AndroidView.BarcodeFormat.DataMatrix },
-                { Helpers.BarcodeFormat.Code128,AndroidView.BarcodeFormat.Code128 },
-                { Helpers.BarcodeFormat.Code39,AndroidView.BarcodeFormat.Code39 },
-                { Helpers.BarcodeFormat.Code93,AndroidView.BarcodeFormat.Code93 },
-                { Helpers.BarcodeFormat.Ean13,AndroidView.BarcodeFormat.Ean13 },
-                { Helpers.BarcodeFormat.Ean8,AndroidView.BarcodeFormat.Ean8 },
-                { Helpers.BarcodeFormat.Itf,AndroidView.BarcodeFormat.Itf },
-                { Helpers.BarcodeFormat.EveryOneD,AndroidView.BarcodeFormat.Codabar | AndroidView.BarcodeFormat.Code128 | AndroidView.BarcodeFormat.Code39 | AndroidView.BarcodeFormat.Code93 | AndroidView.BarcodeFormat.Ean13 | AndroidView.BarcodeFormat.Ean8 | AndroidView.BarcodeFormat.Itf | AndroidView.BarcodeFormat.UpcA | AndroidView.BarcodeFormat.UpcE }
+                { Helpers.BarcodeFormat.Codabar,AndroidBarcodes.BarcodeFormat.Codabar },
+                { Helpers.BarcodeFormat.Pdf417,AndroidBarcodes.BarcodeFormat.Pdf417 },
+                { Helpers.BarcodeFormat.QrCode,AndroidBarcodes.BarcodeFormat.QrCode },
+                { Helpers.BarcodeFormat.UpcA,AndroidBarcodes.BarcodeFormat.UpcA },
+                { Helpers.BarcodeFormat.UpcE,AndroidBarcodes.BarcodeFormat.UpcE },
+                { Helpers.BarcodeFormat.DataMatrix,AndroidBarcodes.BarcodeFormat.DataMatrix },
+                { Helpers.BarcodeFormat.Code128,AndroidBarcodes.BarcodeFormat.Code128 },
+                { Helpers.BarcodeFormat.Code39,AndroidBarcodes.BarcodeFormat.Code39 },
+                { Helpers.BarcodeFormat.Code93,AndroidBarcodes.BarcodeFormat.Code93 },
+                { Helpers.BarcodeFormat.Ean13,AndroidBarcodes.BarcodeFormat.Ean13 },
+                { Helpers.BarcodeFormat.Ean8,AndroidBarcodes.BarcodeFormat.Ean8 },
+                { Helpers.BarcodeFormat.Itf,AndroidBarcodes.BarcodeFormat.Itf },
+                { Helpers.BarcodeFormat.EveryOneD,AndroidBarcodes.BarcodeFormat.Codabar | AndroidBarcodes.BarcodeFormat.Code128 | AndroidBarcodes.BarcodeFormat.Code39 | AndroidBarcodes.BarcodeFormat.Code93 | AndroidBarcodes.BarcodeFormat.Ean13 | AndroidBarcodes.BarcodeFormat.Ean8 | AndroidBarcodes.BarcodeFormat.Itf | AndroidBarcodes.BarcodeFormat.UpcA | AndroidBarcodes.BarcodeFormat.UpcE }
             };
 
             foreach (var item in barcodeFormat)

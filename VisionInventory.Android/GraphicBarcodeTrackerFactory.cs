@@ -18,7 +18,7 @@ namespace VisionInventory.Droid
         public CameraSourcePreview _cameraSourcePreview;
         public CameraPreview _cameraPreview;
         public bool isScanning;
-        public RelativeLayout _layoutl;
+        public RelativeLayout _layout;
         public MediaPlayer _playerBeep;
         public MediaPlayer _playerCaution;
         public bool _isContinuousScanning;
@@ -29,7 +29,7 @@ namespace VisionInventory.Droid
             Overlay = overlay;
             _cameraSourcePreview = cameraSourcePreview;
             _cameraPreview = cameraPreview;
-            _layoutl = layout;
+            _layout = layout;
             _playerBeep = playerBeep;
             _isContinuousScanning = continuousScanning;
             _isScanRightAway = isScanRightAway;
@@ -43,7 +43,7 @@ namespace VisionInventory.Droid
             if (_isScanRightAway)
             {
                 isScanning = true;
-                _layoutl.Visibility = ViewStates.Visible;
+                _layout.Visibility = ViewStates.Visible;
                 _cameraPreview.OnScannerStatusChanged(new ScannerStatusModel()
                 {
                     Status = ScannerStatus.Connected.ToString(),
@@ -53,7 +53,7 @@ namespace VisionInventory.Droid
             else
             {
                 isScanning = false;
-                _layoutl.Visibility = ViewStates.Gone;
+                _layout.Visibility = ViewStates.Gone;
                 _cameraPreview.OnScannerStatusChanged(new ScannerStatusModel()
                 {
                     Status = ScannerStatus.Disconnected.ToString(),
@@ -90,7 +90,7 @@ namespace VisionInventory.Droid
                     Status = ScannerStatus.Connected.ToString(),
                     IsCameraViewHide = false
                 });
-                _layoutl.Visibility = ViewStates.Visible;
+                _layout.Visibility = ViewStates.Visible;
             }
         }
 
@@ -104,7 +104,7 @@ namespace VisionInventory.Droid
                 IsCameraViewHide = true
             });
             // Invisible, unlike Gone in the constructor, keeps the layout's space in its parent.
-            _layoutl.Visibility = ViewStates.Invisible;
+            _layout.Visibility = ViewStates.Invisible;
         }
 
         public GraphicOverlay Overlay { get; private set; }

@@ -316,7 +316,7 @@ namespace VisionInventory.Data
 		/// </summary>
 		public async Task<List<OrderDto>> GetOrdersAsync(string dtFrom, string dtTo, string orderType)
 		{
-			List<OrderDto> test = new List<OrderDto>();
+			List<OrderDto> list = new List<OrderDto>();
 			string sql = @"
 							SELECT
 								A.ID 
@@ -355,19 +355,19 @@ namespace VisionInventory.Data
 							;";
 			try
 			{
-				test = await Database.QueryAsync<OrderDto>(sql, dtFrom, dtTo, orderType);
+				list = await Database.QueryAsync<OrderDto>(sql, dtFrom, dtTo, orderType);
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
 
-			return test;
+			return list;
 		}
 
 		public async Task<List<OrderDto>> GetOrderAsync(int orderID)
 		{
-			List<OrderDto> test = new List<OrderDto>();
+			List<OrderDto> list = new List<OrderDto>();
 			string sql = $@"
 							SELECT
 								A.ID 
@@ -396,14 +396,14 @@ namespace VisionInventory.Data
 							;";
 			try
 			{
-				test = await Database.QueryAsync<OrderDto>(sql);
+				list = await Database.QueryAsync<OrderDto>(sql);
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
 
-			return test;
+			return list;
 		}
 
 		/// <summary>
@@ -412,7 +412,7 @@ namespace VisionInventory.Data
 		/// </summary>
 		public async Task<List<OrderLineDto>> GetOrderLineAsync(int orderID)
 		{
-			List<OrderLineDto> test = new List<OrderLineDto>();
+			List<OrderLineDto> list = new List<OrderLineDto>();
 			string sql = $@"
 							SELECT
 								B.OrderID
@@ -442,13 +442,13 @@ namespace VisionInventory.Data
 							;";
 			try
 			{
-				test = await Database.QueryAsync<OrderLineDto>(sql);
+				list = await Database.QueryAsync<OrderLineDto>(sql);
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
-			return test;
+			return list;
 		}
 
 
@@ -632,16 +632,16 @@ WHERE  1=1
 --AND IFNULL(B.Category, '') = CASE WHEN ?5 = '' THEN IFNULL(B.Category, '') ELSE ?5 END
 GROUP BY A.ProductID;
 ";
-			List<InventoryDailyDto> test = new List<InventoryDailyDto>();
+			List<InventoryDailyDto> list = new List<InventoryDailyDto>();
 			try
 			{
-				test = await Database.QueryAsync<InventoryDailyDto>(sql, inventoryDate, barcode.Trim(), productName.Trim(), location.Trim(), category.Trim());
+				list = await Database.QueryAsync<InventoryDailyDto>(sql, inventoryDate, barcode.Trim(), productName.Trim(), location.Trim(), category.Trim());
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
-			return test;
+			return list;
 		}
 
 		public async Task<List<InventoryBookDto>> GetInventoryBookAsync(string dtFrom, string dtTo, string barcode, string productName, string location, string category)
@@ -759,17 +759,17 @@ FROM (
 ) A
 WHERE A.InventoryDate BETWEEN ?1 AND ?2
 ";
-			List<InventoryBookDto> test = new List<InventoryBookDto>();
+			List<InventoryBookDto> list = new List<InventoryBookDto>();
 			try
 			{
-				test = await Database.QueryAsync<InventoryBookDto>(sql, dtFrom, dtTo, barcode.Trim(), productName.Trim(), location.Trim(), category.Trim());
+				list = await Database.QueryAsync<InventoryBookDto>(sql, dtFrom, dtTo, barcode.Trim(), productName.Trim(), location.Trim(), category.Trim());
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
 
-			return test;
+			return list;
 		}
 
 		/// <summary>

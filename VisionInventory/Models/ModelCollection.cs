@@ -368,25 +368,21 @@ namespace VisionInventory.Models
     {
         public int ID { get; set; }
         public string PartnerType { get; set; }
-        private string _partnerTypeName { get; set; }
+        private string _partnerName { get; set; }
         public string PartnerTypeName { get; set; }
-        /// <summary>
-        /// PartnerName is stored in _partnerTypeName. PartnerTypeName is a separate auto-property
-        /// and does not read or change this value.
-        /// </summary>
         public string PartnerName
         {
             get
             {
-                return _partnerTypeName;
+                return _partnerName;
             }
             set
             {
-                if (_partnerTypeName == value)
+                if (_partnerName == value)
                 {
                     return;
                 }
-                _partnerTypeName = value;
+                _partnerName = value;
                 OnPropertyChanged();
             }
         }

@@ -30,7 +30,7 @@ namespace VisionInventory.ViewModels
         private bool _isEdit;
         private string _editButtonName;
         private string _mode;
-        public int _productD;
+        public int _productID;
 
         #endregion
         #region Public Properties
@@ -308,7 +308,7 @@ namespace VisionInventory.ViewModels
                 {
                     // This holds the value returned by InsertAsync or UpdateAsync, not necessarily
                     // the product's ID.
-                    this._productD = result;
+                    this._productID = result;
                     await Navigation.PopAsync();
                 }
 

@@ -11,14 +11,14 @@ namespace VisionInventory.Views
     {
         public Action<int> newOrder;
 
-        public OrderNewPage(string doucmentType)
+        public OrderNewPage(string documentType)
         {
             InitializeComponent();
 
             // The view model is created by the XAML BindingContext, so InitializeComponent must
             // run before Init.
             var viewModel = (BindingContext as OrderNewViewModel);
-            viewModel.Init(doucmentType);
+            viewModel.Init(documentType);
         }
 
         protected override void OnAppearing()

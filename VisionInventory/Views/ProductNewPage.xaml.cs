@@ -11,7 +11,7 @@ namespace VisionInventory.Views
         ProductNewViewModel _viewModel;
 
         /// <summary>
-        /// Optional callback; invoked with the view model's _productD when the page disappears.
+        /// Optional callback; invoked with the view model's _productID when the page disappears.
         /// </summary>
         public System.Action<int> Completed;
 
@@ -39,7 +39,7 @@ namespace VisionInventory.Views
             // not added to the list a second time.
             if (_viewModel.SelectedProduct.ID == 0)
             {
-                Completed?.Invoke(_viewModel._productD);
+                Completed?.Invoke(_viewModel._productID);
             }
         }
 
