@@ -111,14 +111,11 @@ namespace VisionInventory.Data
 										"
 					};
 
-					int iCount = 0;
 					foreach (var item in lstLineItem)
 					{
 						cmdLineDelete.Bind("@OrderID", item.OrderID);
 						cmdLineDelete.Bind("@ID", item.OrderLineID);
-						iCount = cmdLineDelete.ExecuteNonQuery();
-						retVal += iCount;
-						iCount = 0;
+						retVal += cmdLineDelete.ExecuteNonQuery();
 					}
 
 					conn.Commit();	//Transaction 종료
@@ -137,8 +134,7 @@ namespace VisionInventory.Data
 		/// <summary>
 		/// The same soft delete for whole orders. Lines are zeroed first so their stock is
 		/// reversed, and then the order is hidden. The count returned is the number of orders
-		/// updated, because the line count is overwritten each pass. Returns -1 after an exception,
-		/// with nothing committed.
+		/// updated. Returns -1 after an exception, with nothing committed.
 		/// </summary>
 		public int DeleteOrderAsync(List<OrderDto> lstOrder)
 		{
@@ -173,17 +169,13 @@ namespace VisionInventory.Data
 										"
 					};
 
-					int iCount = 0;
 					foreach (var item in lstOrder)
 					{
 						cmdLineDelete.Bind("@OrderID", item.ID);
-						iCount = cmdLineDelete.ExecuteNonQuery();
+						cmdLineDelete.ExecuteNonQuery();
 
 						cmdOrderDelete.Bind("@OrderID", item.ID);
-						iCount = cmdOrderDelete.ExecuteNonQuery();
-
-						retVal += iCount;
-						iCount = 0;
+						retVal += cmdOrderDelete.ExecuteNonQuery();
 					}
 
 					conn.Commit();	//Transaction 종료
@@ -227,8 +219,7 @@ namespace VisionInventory.Data
 		/// </summary>
 		public async Task<int> SaveAsync<T>(T item)
 		{
-			int retVal = -1;
-			retVal = await Database.UpdateAsync(item, typeof(T));
+			int retVal = await Database.UpdateAsync(item, typeof(T));
 			if (retVal == 0)
 			{
 				retVal = await Database.InsertAsync(item, typeof(T));

@@ -65,7 +65,7 @@ namespace VisionInventory.ViewModels
                 list.Add(new BarcodeTypesModel
                 {
                     BarcodeType = f,
-                    IsSupport = (supportBarcodeFormat.Contains(f)) ? true : false
+                    IsSupport = supportBarcodeFormat.Contains(f)
                 });
             }
             // Replaces the whole collection so the bound list refreshes through the property

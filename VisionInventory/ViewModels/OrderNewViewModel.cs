@@ -111,9 +111,8 @@ namespace VisionInventory.ViewModels
                 try
                 {
                     partnerInnerList = await (await InventoryDB.Instance).GetPartnerListAsync(searchType);
-                    var partnerInnerList2 = partnerInnerList.OrderBy(p => p.ID);
                     partnerList.Clear();
-                    partnerList.AddRange(partnerInnerList2);
+                    partnerList.AddRange(partnerInnerList.OrderBy(p => p.ID));
                 }
                 catch (Exception ex)
                 {

@@ -221,7 +221,7 @@ namespace VisionInventory.ViewModels
                 };
                 // The line page passes back the updated order, which replaces the selected entry
                 // in Orders.
-                orderLinePage.Completed += new System.Action<OrderDto>(Completed);
+                orderLinePage.Completed += Completed;
                 await Navigation.PushAsync(orderLinePage);
             }
             else
@@ -339,10 +339,9 @@ namespace VisionInventory.ViewModels
             {
                 try
                 {
-                    var list = new List<OrderDto>();
                     // Dates are passed as yyyy-MM-dd strings, so the range is compared by day and
                     // the time of day is ignored.
-                    list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
+                    var list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
                     Orders.Clear();
                     Orders.AddRange(list, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
                 }
@@ -358,8 +357,7 @@ namespace VisionInventory.ViewModels
             IsBusy = true;
             (SearchCommand as Command).ChangeCanExecute();
 
-            var list = new List<OrderDto>();
-            list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
+            var list = await (await InventoryDB.Instance).GetOrdersAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"), SelectedOrderType.ToString());
             Orders.Clear();
             Orders.AddRange(list, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
             IsBusy = false;

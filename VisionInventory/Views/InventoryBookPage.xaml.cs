@@ -12,7 +12,6 @@ namespace VisionInventory.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InventoryBookPage : ContentPage
     {
-        private InventoryBookPage page;
         private InventoryBookViewModel vm;
         private ToolbarItem ToolbarItemPrimarySearch;
         private RowDefinition MainGridRowCamera;
@@ -35,7 +34,6 @@ namespace VisionInventory.Views
         /// </summary>
         private void InitializeComponent()
         {
-            page = this;
             vm = new InventoryBookViewModel();
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);

@@ -17,7 +17,7 @@ namespace VisionInventory.Views
             InitializeComponent();
             // Only this initial text carries the " s" suffix; the slider handler later writes the
             // bare number.
-            ScannerCoutinueTimeLabel.Text = $"{Settings.Instance.ScannerCoutinueTime.ToString()} {"s"}";
+            ScannerCoutinueTimeLabel.Text = $"{Settings.Instance.ScannerCoutinueTime} s";
             ScannerCoutinueTimeSlider.Value = Settings.Instance.ScannerCoutinueTime;
             ContinuousScanSwitch.IsToggled = Settings.Instance.IsContinuousScan;
             FpsLabel.Text = Settings.Instance.Fps.ToString();
@@ -56,7 +56,7 @@ namespace VisionInventory.Views
         private void FpsSlider_ValueChanged(object sender, ValueChangedEventArgs e)
         {
             Console.WriteLine(e.NewValue);
-            FpsLabel.Text = $"{Convert.ToInt32(e.NewValue).ToString()}";
+            FpsLabel.Text = Convert.ToInt32(e.NewValue).ToString();
             FpsSlider.Value = Convert.ToInt32(e.NewValue);
             Settings.Instance.Fps = Convert.ToInt32(e.NewValue);
         }
@@ -81,7 +81,7 @@ namespace VisionInventory.Views
             }
 
 
-            ScanViewHeightLabel.Text = $"{Convert.ToInt32(e.NewValue).ToString()}";
+            ScanViewHeightLabel.Text = Convert.ToInt32(e.NewValue).ToString();
             ScanViewHeightSlider.Value = Convert.ToInt32(e.NewValue);
             Settings.Instance.ScanViewHeight = Convert.ToInt32(e.NewValue);
         }
