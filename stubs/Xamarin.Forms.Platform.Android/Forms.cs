@@ -1,8 +1,11 @@
 // Headless stand-in for Xamarin.Forms.Platform.Android's Forms.Init: it gives Xamarin.Forms the
-// platform services of a phone with no screen (main-thread work runs inline), the device
-// information, system resources, a store for Application.Properties kept in a file, answers to
-// DisplayAlert, and the code-page encodings the device runtime has.
+// platform services of a phone with no screen, the device information, system resources, a store
+// for Application.Properties kept in a file, answers to DisplayAlert, and the code-page encodings
+// the device runtime has. Main-thread work runs on the device's one main thread (MainLooper): what
+// Device.BeginInvokeOnMainThread is given, timers and ticks are posted to it and run there one
+// piece at a time, in order, and the continuation of each await begun there comes back to it.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -62,7 +65,7 @@ namespace Xamarin.Forms
         {
             Timer timer;
 
-            protected override void EnableTimer() => timer = new Timer(_ => SendSignals(), null, 0, 16);
+            protected override void EnableTimer() => timer = new Timer(_ => MainLooper.Context.Post(__ => SendSignals(), null), null, 0, 16);
 
             protected override void DisableTimer() => timer?.Dispose();
         }
@@ -94,13 +97,13 @@ namespace Xamarin.Forms
 
         class HeadlessPlatformServices : IPlatformServices
         {
-            public bool IsInvokeRequired => false;
+            public bool IsInvokeRequired => !MainLooper.IsMainThread;
 
             public string RuntimePlatform => Device.Android;
 
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-            public void BeginInvokeOnMainThread(Action action) => action();
+            public void BeginInvokeOnMainThread(Action action) => MainLooper.Context.Post(_ => action(), null);
 
             public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -142,11 +145,11 @@ namespace Xamarin.Forms
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ =>
+                timer = new Timer(_ => MainLooper.Context.Post(__ =>
                 {
                     if (!callback())
                         timer.Dispose();
-                }, null, interval, interval);
+                }, null), null, interval, interval);
             }
 
             // There is no window here; the launcher leaves when it is done.
@@ -156,6 +159,69 @@ namespace Xamarin.Forms
 
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
                 new SizeRequest(new Size(0, 0));
+        }
+    }
+
+    /// <summary>
+    /// The device's one main thread: what is posted to it runs there one piece at a time, in order,
+    /// and, as it is the thread's SynchronizationContext, the continuations of awaits begun there
+    /// come back to it.
+    /// </summary>
+    public sealed class MainLooper : SynchronizationContext
+    {
+        static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+        static readonly Thread thread = new Thread(() =>
+        {
+            SetSynchronizationContext(Context);
+            while (true)
+                RunNext(Timeout.Infinite);
+        }) { IsBackground = true, Name = "main" };
+
+        public static readonly MainLooper Context = new MainLooper();
+
+        static MainLooper() => thread.Start();
+
+        public static bool IsMainThread => Thread.CurrentThread == thread;
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+
+        /// <summary>
+        /// Runs the work on the main thread and waits for it; what it throws is thrown here.
+        /// </summary>
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsMainThread)
+            {
+                d(state);
+                return;
+            }
+            var done = new TaskCompletionSource<bool>();
+            Post(_ =>
+            {
+                try
+                {
+                    d(state);
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            }, null);
+            done.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// On the main thread, runs the next piece of posted work, waiting for one up to the
+        /// timeout; false if none came.
+        /// </summary>
+        public static bool RunNext(int millisecondsTimeout)
+        {
+            if (!queue.TryTake(out var work, millisecondsTimeout))
+                return false;
+            work();
+            return true;
         }
     }
 

@@ -146,24 +146,21 @@ namespace Xamarin.Forms.Platform.Android
 
         static void SyncRows(ItemsView itemsView, Dictionary<object, View> shown)
         {
-            lock (shown)
+            var items = itemsView.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            foreach (var gone in shown.Keys.Except(items, ReferenceEqualityComparer.Instance).ToList())
             {
-                var items = itemsView.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-                foreach (var gone in shown.Keys.Except(items, ReferenceEqualityComparer.Instance).ToList())
-                {
-                    itemsView.RemoveLogicalChild(shown[gone]);
-                    shown.Remove(gone);
-                }
-                if (itemsView.ItemTemplate == null)
-                    return;
-                foreach (var item in items.Where(i => !shown.ContainsKey(i)))
-                {
-                    var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
-                    var view = (View)template.CreateContent();
-                    view.BindingContext = item;
-                    shown[item] = view;
-                    itemsView.AddLogicalChild(view);
-                }
+                itemsView.RemoveLogicalChild(shown[gone]);
+                shown.Remove(gone);
+            }
+            if (itemsView.ItemTemplate == null)
+                return;
+            foreach (var item in items.Where(i => !shown.ContainsKey(i)))
+            {
+                var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
+                var view = (View)template.CreateContent();
+                view.BindingContext = item;
+                shown[item] = view;
+                itemsView.AddLogicalChild(view);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using VisionInventory.Data;
@@ -9,11 +10,40 @@ using VisionInventory.Droid;
 using VisionInventory.Models;
 using Xamarin.Forms;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestFramework("VisionInventory.Tests.MainThreadTestFramework", "VisionInventory.Tests")]
 
 namespace VisionInventory.Tests
 {
+    /// <summary>
+    /// Runs the tests on the device's main thread, where the user's steps run: what a test does on
+    /// the app and the conditions it waits on are main-thread work, one piece at a time with the
+    /// app's own.
+    /// </summary>
+    public class MainThreadTestFramework : XunitTestFramework
+    {
+        public MainThreadTestFramework(IMessageSink messageSink) : base(messageSink)
+        {
+        }
+
+        protected override ITestFrameworkExecutor CreateExecutor(AssemblyName assemblyName) =>
+            new Executor(assemblyName, SourceInformationProvider, DiagnosticMessageSink);
+
+        class Executor : XunitTestFrameworkExecutor
+        {
+            public Executor(AssemblyName assemblyName, ISourceInformationProvider sourceInformationProvider, IMessageSink diagnosticMessageSink)
+                : base(assemblyName, sourceInformationProvider, diagnosticMessageSink)
+            {
+            }
+
+            protected override void RunTestCases(IEnumerable<IXunitTestCase> testCases, IMessageSink executionMessageSink, ITestFrameworkExecutionOptions executionOptions) =>
+                MainLooper.Context.Post(_ => base.RunTestCases(testCases, executionMessageSink, executionOptions), null);
+        }
+    }
+
     /// <summary>
     /// Starts the app the way Android does, through MainActivity, on a device data folder of this
     /// test run, and waits for what the app does in the background.
@@ -79,14 +109,17 @@ namespace VisionInventory.Tests
             }
         }
 
+        /// <summary>
+        /// Lets the main thread run the app's work, one piece at a time, until the condition holds.
+        /// </summary>
         public static void Until(Func<bool> condition, string what = "condition")
         {
             var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!Holds(condition))
+            while (!condition())
             {
                 if (DateTime.UtcNow > deadline)
                     throw new TimeoutException("Timed out waiting for " + what);
-                Thread.Sleep(20);
+                MainLooper.RunNext(20);
             }
         }
 
@@ -113,19 +146,6 @@ namespace VisionInventory.Tests
         {
             Until(() => command.CanExecute(parameter), "the command to be enabled");
             command.Execute(parameter);
-        }
-
-        // The app changes its lists from background tasks; a list read mid-change is read again.
-        static bool Holds(Func<bool> condition)
-        {
-            try
-            {
-                return condition();
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
-            }
         }
 
         /// <summary>

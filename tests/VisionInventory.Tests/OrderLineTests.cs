@@ -46,8 +46,9 @@ namespace VisionInventory.Tests
 
         static async Task<int> StockAsync(ProductModel product) => await (await InventoryDB.Instance).GetInventoryAsync(product.ID);
 
-        static async Task<int> SavedQtyAsync(OrderModel order, ProductModel product) =>
-            (await (await InventoryDB.Instance).GetOrderLineAsync(order.ID)).Where(l => l.ProductID == product.ID).Sum(l => l.ConfirmQty);
+        // Read off the main thread, so that a wait on the main thread may block on it.
+        static Task<int> SavedQtyAsync(OrderModel order, ProductModel product) => Task.Run(async () =>
+            (await (await InventoryDB.Instance).GetOrderLineAsync(order.ID)).Where(l => l.ProductID == product.ID).Sum(l => l.ConfirmQty));
 
         [Fact]
         public async Task TypedBarcodeAddsItsLineAndMovesStock()

@@ -62,7 +62,7 @@ namespace VisionInventory.Tests
             newPage.FindByName<Entry>("Index2").Text = "010-1234";
             ((PartnerNewViewModel)newPage.BindingContext).SaveCommand.Run(newPage);
 
-            AppHost.Until(() => AppHost.TopPage is PartnerPage && vm.Partners[0].PartnerName == name, "the new partner");
+            AppHost.Until(() => AppHost.TopPage is PartnerPage && vm.Partners.FirstOrDefault()?.PartnerName == name, "the new partner");
             Assert.Equal(("C", "010-1234", "Y"), (vm.Partners[0].PartnerType, vm.Partners[0].Phone, vm.Partners[0].IsUsed));
 
             await AppHost.Navigation.PopAsync();

@@ -67,7 +67,7 @@ namespace VisionInventory.Tests
 
             newVm.BarcodeScanCommand.Run(page.FindByName<Views.CameraPreview>("scannerControl"));
             CameraSource.Running.Capture(new Android.Gms.Vision.Barcodes.Barcode { RawValue = barcode, Format = Android.Gms.Vision.Barcodes.BarcodeFormat.Code128, BoundingBox = new Android.Graphics.Rect(0, 0, 10, 10) });
-            Assert.Equal(barcode, page.Find<Entry>().Text);
+            AppHost.Until(() => page.Find<Entry>().Text == barcode, "the scanned barcode");
             Fill(page, "Valve");
             newVm.SaveCommand.Run(page);
 

@@ -52,7 +52,7 @@ namespace VisionInventory.Tests
             Assert.Equal(small.Barcode, vm.Inventorys.Single().Barcode);
 
             CameraSource.Running.Capture(new Android.Gms.Vision.Barcodes.Barcode { RawValue = large.Barcode, Format = Android.Gms.Vision.Barcodes.BarcodeFormat.Code128, BoundingBox = new Android.Graphics.Rect(10, 10, 50, 50) });
-            Assert.Equal(large.Barcode, vm.Barcode);
+            AppHost.Until(() => vm.Barcode == large.Barcode, "the scanned barcode");
             Assert.Empty(vm.Inventorys);
             // Clearing the name box leaves the scanned barcode filtering.
             page.Find<ExtendedEntry>(e => e.Placeholder == "Product Name").Text = "";

@@ -106,19 +106,22 @@ namespace VisionInventory.Tests
             AppHost.Until(() => AppHost.TopPage is ProductPage, "the product page");
             var page = AppHost.TopPage;
             var vm = (ProductViewModel)page.BindingContext;
+            AppHost.Until(() => vm.ScannerStatus != null, "the scanner status");
             Assert.Equal(("Scanning invalid", 0, false), (vm.ScannerStatus, vm.MainGridRowHeightForCamera, vm.IsAbleCamera));
 
             var scan = page.FindByName<CameraPreview>("scannerControl");
             vm.BarcodeScanCommand.Run(scan);
+            AppHost.Until(() => vm.IsAbleCamera, "the camera");
             Assert.Equal(("Scanning valid", Settings.Instance.ScanViewHeight, true), (vm.ScannerStatus, vm.MainGridRowHeightForCamera, vm.IsAbleCamera));
             Assert.Equal(Xamarin.Forms.Color.FromHex("#669900"), vm.ScannerStatusColor);
             vm.BarcodeScanCommand.Run(scan);
+            AppHost.Until(() => vm.ScannerStatus == "Scanning invalid", "the scanning to stop");
             Assert.Equal(("Scanning invalid", true), (vm.ScannerStatus, vm.IsAbleCamera));
             vm.BarcodeScanCommand.Run(scan);
 
             CameraSource.Running.Capture(Seen(product.Barcode));
 
-            Assert.Equal(product.Barcode, vm.ProductSarg);
+            AppHost.Until(() => vm.ProductSarg == product.Barcode && !vm.IsAbleCamera, "the scanned barcode and the scanner to close");
             Assert.Equal(("Scanning invalid", 0, false), (vm.ScannerStatus, vm.MainGridRowHeightForCamera, vm.IsAbleCamera));
         }
 
@@ -137,10 +140,11 @@ namespace VisionInventory.Tests
                 Assert.Equal(("Scanning invalid", true), (vm.ScannerStatus, vm.IsAbleCamera));
 
                 page.FindByName<Image>("BarcodeScanButton").Tap();
-                Assert.Equal("Scanning valid", vm.ScannerStatus);
+                AppHost.Until(() => vm.ScannerStatus == "Scanning valid", "the scanning to start");
                 RendererOf(page).Control.FindViewById<Android.Widget.ImageButton>(Resource.Id.exitButton).PerformClick();
 
                 Assert.Null(CameraSource.Running);
+                AppHost.Until(() => !vm.IsAbleCamera, "the scanner to close");
                 Assert.Equal(("Scanning invalid", 0, false), (vm.ScannerStatus, vm.MainGridRowHeightForCamera, vm.IsAbleCamera));
             }
             finally
