@@ -126,10 +126,11 @@ namespace VisionInventory.Tests
         }
 
         [Fact]
-        public void StockAdjustNeedsNoPartnerAndCancelSavesNothing()
+        public async Task StockAdjustNeedsNoPartnerAndCancelSavesNothing()
         {
+            var stored = await AppHost.NewOrderAsync("SA", 0, Day(0));
             var vm = (OrderViewModel)Open(m => m.StockAdjustCommand).BindingContext;
-            AppHost.Until(() => vm.IsControlEnable, "the list");
+            AppHost.Until(() => vm.Orders.Any(o => o.ID == stored.ID), "the list");
             vm.AddCommand.Run();
             AppHost.Until(() => AppHost.TopPage is OrderNewPage, "the new order page");
             var cancelled = (OrderNewPage)AppHost.TopPage;
