@@ -2,8 +2,8 @@
 // platform services of a phone with no screen, the device information, system resources, a store
 // for Application.Properties kept in a file, answers to DisplayAlert, and the code-page encodings
 // the device runtime has. Main-thread work runs on the device's one main thread (MainLooper): what
-// Device.BeginInvokeOnMainThread is given, timers and ticks are posted to it and run there one
-// piece at a time, in order, and the continuation of each await begun there comes back to it.
+// Device.BeginInvokeOnMainThread is given is posted to it and run there one piece at a time, in
+// order, and the continuation of each await begun there comes back to it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -65,7 +65,7 @@ namespace Xamarin.Forms
         {
             Timer timer;
 
-            protected override void EnableTimer() => timer = new Timer(_ => MainLooper.Context.Post(__ => SendSignals(), null), null, 0, 16);
+            protected override void EnableTimer() => timer = new Timer(_ => SendSignals(), null, 0, 16);
 
             protected override void DisableTimer() => timer?.Dispose();
         }
@@ -145,11 +145,11 @@ namespace Xamarin.Forms
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ => MainLooper.Context.Post(__ =>
+                timer = new Timer(_ =>
                 {
                     if (!callback())
                         timer.Dispose();
-                }, null), null, interval, interval);
+                }, null, interval, interval);
             }
 
             // There is no window here; the launcher leaves when it is done.
@@ -191,37 +191,19 @@ namespace Xamarin.Forms
         /// </summary>
         public override void Send(SendOrPostCallback d, object state)
         {
-            if (IsMainThread)
-            {
-                d(state);
-                return;
-            }
-            var done = new TaskCompletionSource<bool>();
-            Post(_ =>
-            {
-                try
-                {
-                    d(state);
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            }, null);
-            done.Task.GetAwaiter().GetResult();
+            var work = new Task(() => d(state));
+            Post(_ => work.RunSynchronously(), null);
+            work.GetAwaiter().GetResult();
         }
 
         /// <summary>
         /// On the main thread, runs the next piece of posted work, waiting for one up to the
-        /// timeout; false if none came.
+        /// timeout.
         /// </summary>
-        public static bool RunNext(int millisecondsTimeout)
+        public static void RunNext(int millisecondsTimeout)
         {
-            if (!queue.TryTake(out var work, millisecondsTimeout))
-                return false;
-            work();
-            return true;
+            if (queue.TryTake(out var work, millisecondsTimeout))
+                work();
         }
     }
 
